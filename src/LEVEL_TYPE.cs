@@ -1,0 +1,7 @@
+/// <summary>
+/// Kind of level.
+/// </summary>
+public enum LEVEL_TYPE{
+
+    LEVEL_NORMAL, LEVEL_BOSS
+}
