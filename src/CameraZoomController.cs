@@ -38,6 +38,10 @@ public class CameraZoomController : MonoBehaviour
 
     public void SetZoomWithShapeLength(float shapeLength)
     {
+        // The line grows upward from about the view's centre, so the top of the zoomed view,
+        // (size - default) * moveYFactor + size, must reach shapeLength above it.
+        var scale = (shapeLength + defaultCameraSize * moveYFactor) / (defaultCameraSize * (1 + moveYFactor));
+        SetZoom(Mathf.Max(1f, scale));
     }
 
     private void Reset()

@@ -143,6 +143,11 @@ public class GameDataManager : MonoBehaviour
             collection.Percents[levelId] = percent;
         }
 
+        if(collection.Stars[levelId] < starsCount)
+        {
+            collection.Stars[levelId] = starsCount;
+        }
+
         PlayerPrefs.SetString(GAME_USER_COLLECTION_DATA_KEY, CommonUtils.SerializeObject(userCollectionData));
         PlayerPrefs.Save();
     }

@@ -51,6 +51,7 @@ public class GameManager : MonoBehaviour
 	List<float> bossFillPieces = new List<float>();
 
 	public float OverloadLengthAllow = 0.1f;
+	float overloadLengthAllowOfLevel;
 	public float PasteLineSpeed = 0.04f;
 
 	// Make sure that: PerfectPercent > GreatPercent > NotBadPercent > 0
@@ -144,9 +145,8 @@ public class GameManager : MonoBehaviour
 				shapePoints [i].y * (scaleOfLevel) + controlPoint.y);
 		}
 
-		// The allowed overshoot is multiplied on every init, including each retry and each boss
-		// piece, so it compounds with repeated scaling unequal to 1.
-		OverloadLengthAllow *= scaleOfLevel;
+		// The allowed overshoot scales with the level, from the unchanged setting.
+		overloadLengthAllowOfLevel = OverloadLengthAllow * scaleOfLevel;
 
 		// Draw shape
 		StartCoroutine (DrawShape ());
@@ -380,9 +380,8 @@ public class GameManager : MonoBehaviour
 		shapeLine.textureScale = TextureScale;
 
 		float stepDuration = totalDuration / drawSteps;
-		// Integer division: outlines with fewer than 20 points give 0 here and the loop below
-		// never advances.
-		var loopJump = shapePoints.Length / drawSteps;
+		// At least one point a step, for outlines of fewer than 20 points.
+		var loopJump = Mathf.Max(1, shapePoints.Length / drawSteps);
 
 		for (int i = 0; i < shapePoints.Length; i += loopJump) 
 		{
@@ -623,7 +622,7 @@ public class GameManager : MonoBehaviour
 	int CalculateStarCount(float lineLength, float shapeLength)
 	{
 		// Any overshoot beyond the allowance scores zero regardless of percent.
-		if (lineLength > shapeLength + OverloadLengthAllow) 
+		if (lineLength > shapeLength + overloadLengthAllowOfLevel) 
 		{
 			return 0;
 		}
