@@ -201,7 +201,8 @@ public static class Program
         }
         foreach (var line in VectorLine.Lines)
         {
-            Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "  line   {0}: {1} of {2} points drawn, length {3:F2}", line.name, line.DrawnPoints, line.points2.Length, line.GetLength()));
+            var length = Enumerable.Range(1, Math.Max(0, line.DrawnPoints - 1)).Sum(i => Vector2.Distance(line.points2[i - 1], line.points2[i]));
+            Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "  line   {0}: {1} of {2} points drawn, length {3:F2}", line.name, line.DrawnPoints, line.points2.Length, length));
         }
         Console.WriteLine("  coins  " + GameDataManager.SharedInstance.Money);
     }

@@ -107,6 +107,9 @@ public class GameManager : MonoBehaviour
 		{
 			if (bossLevelId == 0)
 			{
+				// A new boss run starts with no pieces scored, as the board starts with none.
+				bossStarPieces.Clear();
+				bossFillPieces.Clear();
 				UIBossLevelBoard.SharedInstance.Reset();
 				UIBossLevelBoard.SharedInstance.EnableBossBoard(true);
 			}
