@@ -13,6 +13,7 @@ namespace UnityEngine
         internal static List<GameObject> objects = new List<GameObject>();
         internal static List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         internal static List<Coroutine> coroutines = new List<Coroutine>();
+        internal static List<Object> pendingDestroy = new List<Object>();
         internal static GameObject assetRoot;
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
 
@@ -53,6 +54,10 @@ namespace UnityEngine
                     Send(b, "Update");
             Coroutine.RunFrame();
             Coroutine.RunEndOfFrame();
+            var dying = pendingDestroy.ToArray();
+            pendingDestroy.Clear();
+            foreach (var obj in dying)
+                Object.DestroyNow(obj);
         }
 
         public static void Run(float seconds)
@@ -79,6 +84,7 @@ namespace UnityEngine
             objects.Clear();
             behaviours.Clear();
             coroutines.Clear();
+            pendingDestroy.Clear();
             assetRoot = null;
             Time.now = 0;
             Time.deltaTime = 0;

@@ -23,8 +23,14 @@ namespace UnityEngine
         public static bool operator !=(Object a, Object b) => !(a == b);
         public override string ToString() => name + " (" + GetType().FullName + ")";
 
-        // Immediate, unlike Unity's end-of-frame Destroy.
+        // As in Unity, the object goes at the end of the frame (EngineHost.Frame); until then it lives.
         public static void Destroy(Object obj)
+        {
+            if (obj)
+                EngineHost.pendingDestroy.Add(obj);
+        }
+
+        internal static void DestroyNow(Object obj)
         {
             if (!obj)
                 return;
