@@ -194,6 +194,10 @@ public static class Program
             {
                 Console.WriteLine("  input  " + PathOf(go) + ": " + field.text);
             }
+            if (go.GetComponents<Component>().Length == 1 && new[] { "Btn", "Icon", "Star", "Image", "Panel" }.Any(go.name.StartsWith))
+            {
+                Console.WriteLine("  shown  " + PathOf(go));
+            }
             if (go.GetComponent<PolygonCollider2D>() != null && go.GetComponent<Image>() is Image image)
             {
                 Console.WriteLine("  level  " + PathOf(go) + string.Format(CultureInfo.InvariantCulture, " fill {0:F2}", image.fillAmount));

@@ -76,7 +76,13 @@ public static class Scene
         Size(collections.GetComponent<UICollectionManager>().RecycleScrollRect.gameObject, 1080, 1500);
         collections.GetComponent<UICollectionManager>().CollectionItemPrefab = Prefab("CollectionItem", typeof(Button), typeof(UICollectionItem));
         Group(collections.GetComponent<UICollectionManager>().TglAll, collections.GetComponent<UICollectionManager>().TglPlaying);
-        Add("UILevelManager", typeof(UILevelManager));
+        foreach (var item in Add("UILevelManager", typeof(UILevelManager)).GetComponent<UILevelManager>().LevelItems)
+        {
+            foreach (var part in item.Stars.Append(item.ImgLevel.gameObject).Append(item.TxtPercent.gameObject))
+            {
+                part.transform.SetParent(item.PanelUnlocked.transform, false);
+            }
+        }
         var inGame = Add("UIInGameManager", typeof(UIInGameManager));
         var gem = Prefab("Gem", typeof(Image), typeof(UIGemAnim));
         inGame.GetComponent<UIInGameManager>().GemPrefab = gem;
@@ -242,9 +248,14 @@ public static class Scene
             return new[] { "button", "gift_run_money" }.Select(clip => AudioClip.Create(clip, 4410, 1, 44100, false)).ToArray();
         }
         var element = type.IsArray ? type.GetElementType() : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : null;
-        if (element == null || !typeof(UnityEngine.Object).IsAssignableFrom(element) || !ListCounts.TryGetValue(name, out var count))
+        if (element == null)
         {
             return null;
+        }
+        if (!typeof(UnityEngine.Object).IsAssignableFrom(element) || !ListCounts.TryGetValue(name, out var count))
+        {
+            // A list the scene leaves empty is an empty list, as Unity gives it.
+            return type.IsArray ? Array.CreateInstance(element, 0) : Activator.CreateInstance(type);
         }
         var items = Array.CreateInstance(element, count);
         for (int i = 0; i < count; i++)
