@@ -23,6 +23,7 @@ public class UICollectionManager : MonoBehaviour, IRecycleListDataSource
 
     FilterType filterType;
     List<CollectionData> data;
+    Action<bool> premiumUnlockHandler;
 
     void Awake()
     {
@@ -172,8 +173,9 @@ public class UICollectionManager : MonoBehaviour, IRecycleListDataSource
                 }
             };
 
-            // Overwrites every earlier subscription handler, including the one added in Start.
-            UIPremiumPopup.SharedInstance.OnSubscriptionFinish = (isSuccess) => {
+            // Replaces only the handler of the collection clicked before, so the other screens' handlers stay.
+            UIPremiumPopup.SharedInstance.OnSubscriptionFinish -= premiumUnlockHandler;
+            premiumUnlockHandler = (isSuccess) => {
                 if (isSuccess) {
                     AnalyticsManager.SharedInstance.TrackCollectionAction(collectionId, "UNLOCK_SUCCESS_PREMIUM");
                     UnLockAllCollection();
@@ -181,6 +183,7 @@ public class UICollectionManager : MonoBehaviour, IRecycleListDataSource
                     AnalyticsManager.SharedInstance.TrackCollectionAction(collectionId, "UNLOCK_FAIL_PREMIUM");
                 }
             };
+            UIPremiumPopup.SharedInstance.OnSubscriptionFinish += premiumUnlockHandler;
         } else {
             UIPremiumPopup.SharedInstance.Show("COLLECTION_BUTTON_UNLOCK");
         }
