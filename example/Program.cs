@@ -11,7 +11,7 @@ using Vectrosity;
 
 public static class Program
 {
-    const string Usage = "commands: click PATH | toggle PATH | type PATH TEXT | hold SECONDS | wait SECONDS | pause SECONDS | show | quit";
+    const string Usage = "commands: click PATH | toggle PATH (on; one outside a group flips) | type PATH TEXT | hold SECONDS | wait SECONDS | pause SECONDS | show | quit";
 
     public static int Main(string[] args)
     {
@@ -96,7 +96,7 @@ public static class Program
                     }
                     else if (verb == "toggle" && target.GetComponent<Toggle>() is Toggle toggle && toggle.interactable)
                     {
-                        toggle.isOn = true;
+                        toggle.isOn = toggle.group != null || !toggle.isOn;
                     }
                     else if (verb == "type" && target.GetComponent<InputField>() is InputField field)
                     {

@@ -69,7 +69,6 @@ public static class Scene
         Size(background, 1080, 1920);
         Size(background.GetComponent<UIBackground>().ImgRectTransform.gameObject, 2000, 1920);
         background.GetComponent<UIBackground>().MoveSpeed = 20f;
-        Add("UIBackgroundFollow", typeof(UIBackgroundFollow));
 
         var start = Add("UIStartGameManager", typeof(UIStartGameManager));
         var collections = Add("UICollectionManager", typeof(UICollectionManager));
@@ -87,7 +86,7 @@ public static class Scene
         var gem = Prefab("Gem", typeof(Image), typeof(UIGemAnim));
         inGame.GetComponent<UIInGameManager>().GemPrefab = gem;
         Add("UILevelCompleteManager", typeof(UILevelCompleteManager));
-        Add("UIBossLevelBoard", typeof(UIBossLevelBoard));
+        Add("UIBossLevelBoard", typeof(UIBossLevelBoard)).transform.SetParent(inGame.GetComponent<UIInGameManager>().Transitioner.MovingRectTransform, false);
         Add("UITutorialManager", typeof(UITutorialManager));
         Add("SpinGame", typeof(SpinGame));
 
@@ -124,6 +123,7 @@ public static class Scene
         var changeBackground = Add("UIChangeBackgroundManager", typeof(UIChangeBackgroundManager)).GetComponent<UIChangeBackgroundManager>();
         changeBackground.ImgBG.gameObject.AddComponent<AspectRatioFitter>();
         changeBackground.spritesBG = new[] { NewSprite(1080, 1920), NewSprite(1200, 1920), NewSprite(1440, 1920) };
+        Add("UIBackgroundFollow", typeof(UIBackgroundFollow));
         Add("UIPopupManager", typeof(UIPopupManager));
         Add("UIRatePopup", typeof(UIRatePopup));
         Add("UIFeedbackManager", typeof(UIFeedbackManager));

@@ -36,11 +36,11 @@ public class CameraZoomController : MonoBehaviour
         }
     }
 
-    public void SetZoomWithShapeLength(float shapeLength)
+    public void SetZoomWithShapeLength(float shapeLength, float lineStartY = 0f)
     {
-        // The line grows upward from about the view's centre, so the top of the zoomed view,
-        // (size - default) * moveYFactor + size, must reach shapeLength above it.
-        var scale = (shapeLength + defaultCameraSize * moveYFactor) / (defaultCameraSize * (1 + moveYFactor));
+        // The line grows upward from lineStartY, so the top of the zoomed view,
+        // (size - default) * moveYFactor + size, must reach lineStartY + shapeLength.
+        var scale = (lineStartY + shapeLength + defaultCameraSize * moveYFactor) / (defaultCameraSize * (1 + moveYFactor));
         SetZoom(Mathf.Max(1f, scale));
     }
 

@@ -176,7 +176,7 @@ public class GameManager : MonoBehaviour
 
 		// The shape line is created synchronously in DrawShape before its first yield, so its
 		// length is already available here.
-		CameraZoomController.SharedInstance.SetZoomWithShapeLength(shapeLine.GetLength());
+		CameraZoomController.SharedInstance.SetZoomWithShapeLength(shapeLine.GetLength(), shapePoints[0].y);
 	}
 
 	public void ShowHint_UserCall()

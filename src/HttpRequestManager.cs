@@ -47,8 +47,12 @@ public class HttpRequestManager : MonoBehaviour
         {
             StartCoroutine(SendNewUser(((bool isSuccess) =>
             {
-                PlayerPrefs.SetString(GAME_NEW_USER_KEY, "REGISTERED");
-                PlayerPrefs.Save();
+                // Only a registration that arrived counts; a failed one is sent again at the next start.
+                if (isSuccess)
+                {
+                    PlayerPrefs.SetString(GAME_NEW_USER_KEY, "REGISTERED");
+                    PlayerPrefs.Save();
+                }
             })));
         }
     }

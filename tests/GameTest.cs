@@ -73,7 +73,7 @@ public abstract class GameTest : IDisposable
         }
     }
 
-    public void Dispose()
+    public virtual void Dispose()
     {
         Console.SetOut(console);
         EngineHost.Reset();

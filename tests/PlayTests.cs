@@ -90,7 +90,8 @@ public class PlayTests : GameTest
         PlayFrom(3);
         var camera = Object.FindObjectOfType<Camera>();
         Assert.True(camera.orthographicSize > 5f);
-        Assert.True(camera.transform.position.y + camera.orthographicSize >= Line("ShapeLine").GetLength());
+        var shape = Line("ShapeLine");
+        Assert.True(camera.transform.position.y + camera.orthographicSize >= shape.points2[0].y + shape.GetLength() - 0.001f);
     }
 
     [Fact]
