@@ -47,8 +47,7 @@ public class UICollectionManager : MonoBehaviour, IRecycleListDataSource
 
     void Start()
     {
-        // Adds to the subscription callback; the unlock click on a video collection later replaces
-        // it with a plain assignment.
+        // Adds to the subscription callback, beside the other screens' handlers.
         UIPremiumPopup.SharedInstance.OnSubscriptionFinish += (isSuccess) => {
             if (isSuccess) {
                 UnLockAllCollection();

@@ -2,7 +2,9 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Http;
+using System.Net.Sockets;
 using ElvoZa;
+using Microsoft.AspNetCore.Builder;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -32,6 +34,19 @@ public abstract class GameTest : IDisposable
     {
         Scene.Load(Data);
         EngineHost.Run(2f);
+    }
+
+    /// <summary>
+    /// Starts the server stand-in on a free port with that data folder, as the game's proxy.
+    /// </summary>
+    protected static WebApplication Serve(string folder, string country)
+    {
+        var free = new TcpListener(IPAddress.Loopback, 0);
+        free.Start();
+        int port = ((IPEndPoint)free.LocalEndpoint).Port;
+        free.Stop();
+        HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + port);
+        return GameServerStandIn.Start(port, folder, country);
     }
 
     protected void Run(params string[] commands)

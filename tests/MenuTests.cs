@@ -51,13 +51,8 @@ public class MenuTests : GameTest
     {
         var folder = Directory.CreateDirectory(Path.Combine(Data, "server")).FullName;
         File.WriteAllText(Path.Combine(folder, "collections.json"), "[]");
-        var free = new TcpListener(IPAddress.Loopback, 0);
-        free.Start();
-        int port = ((IPEndPoint)free.LocalEndpoint).Port;
-        free.Stop();
-        using (GameServerStandIn.Start(port, folder, "Testland"))
+        using (Serve(folder, "Testland"))
         {
-            HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + port);
             Scene.Load(Data);
             EngineHost.Run(0.9f);
             bool early = Shown("UIPremiumPopup/Content");

@@ -28,12 +28,7 @@ public class SettingsTests : GameTest
             Directory.CreateDirectory(Path.GetDirectoryName(ServerFile(to)));
             File.Copy(Path.Combine(from, to), ServerFile(to));
         }
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        server = GameServerStandIn.Start(port, ServerFile(""), "Vietnam");
-        HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + port);
+        server = Serve(ServerFile(""), "Vietnam");
     }
 
     void StopServer() { (server as IDisposable)?.Dispose(); server = null; }
