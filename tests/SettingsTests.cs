@@ -1,9 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Http;
-using System.Net.Sockets;
 using ElvoZa;
 using Microsoft.AspNetCore.Builder;
 using UnityEngine;
