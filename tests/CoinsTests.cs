@@ -26,7 +26,7 @@ public class CoinsTests : GameTest
         return won;
     }
 
-    [Fact]
+    [Fact] // job 15
     public void WheelShowsOnceADayAndGetPaysThePrize()
     {
         InGame();
@@ -44,7 +44,7 @@ public class CoinsTests : GameTest
     }
 
     // Double pays twice after the rewarded video, once when the video can't be had any more.
-    [Theory]
+    [Theory] // job 15
     [InlineData(true, 2)]
     [InlineData(false, 1)]
     public void WheelDoublePaysTwiceOnlyAfterTheVideo(bool video, int times)
@@ -63,7 +63,7 @@ public class CoinsTests : GameTest
         Assert.False(Shown("SpinGame/Content"));
     }
 
-    [Fact]
+    [Fact] // job 16
     public void ShopOpensForAHintWithTooFewCoins()
     {
         InGame();
@@ -92,7 +92,7 @@ public class CoinsTests : GameTest
 
     static Vectrosity.VectorLine ShapeLine => Vectrosity.VectorLine.Lines.Single(l => l.name == "ShapeLine");
 
-    [Fact]
+    [Fact] // job 17
     public void PremiumUnpaidStoreGivesTheFailurePopups()
     {
         Start();
@@ -109,7 +109,7 @@ public class CoinsTests : GameTest
     }
 
     // Paid (the test's own store switch): subscribe pays coins, restore doesn't; the flag is kept encrypted.
-    [Theory]
+    [Theory] // job 17
     [InlineData("BtnSubscription", 300)]
     [InlineData("BtnRestore", 0)]
     public void PremiumPaidUnlocksEverything(string button, int coins)
@@ -131,7 +131,7 @@ public class CoinsTests : GameTest
     }
 
     // Premium bought from a watch-video collection's unlock popup must still show the VIP badge.
-    [Fact]
+    [Fact] // job 17
     public void PremiumFromTheUnlockPopupShowsTheVipBadge()
     {
         Start();
@@ -153,7 +153,7 @@ public class CoinsTests : GameTest
 
     int Count(string text) => Log.ToString().Split(text).Length - 1;
 
-    [Fact]
+    [Fact] // job 18
     public void AdsLoadAndAResumeAfterThirtySecondsShowsThePauseAd()
     {
         Start();
@@ -172,7 +172,7 @@ public class CoinsTests : GameTest
     }
 
     // Removal: FOREVER ignores its end time, SHORT ends when its minutes are up.
-    [Theory]
+    [Theory] // job 18
     [InlineData(true)]
     [InlineData(false)]
     public void AdsRemovedForeverOrForMinutes(bool forever)
@@ -194,7 +194,7 @@ public class CoinsTests : GameTest
     }
 
     // Gems of moneyPerItem each, the last one the rest; the wallet gets the sum, the callback comes once.
-    [Theory]
+    [Theory] // the coins of jobs 8, 9 and 15 to 17
     [InlineData(25, 10)]
     [InlineData(30, 10)]
     [InlineData(5, 10)]

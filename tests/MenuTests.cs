@@ -43,7 +43,7 @@ public class MenuTests : GameTest
 
     string Started() => Lines.LastOrDefault(l => l.StartsWith("Warning: COLLECTION::"))?.Substring(9).Trim();
 
-    [Fact]
+    [Fact] // job 1
     public void StartLoadsDataCachesBundlesAndRegistersOnce()
     {
         var folder = Directory.CreateDirectory(Path.Combine(Data, "server")).FullName;
@@ -85,7 +85,7 @@ public class MenuTests : GameTest
         Assert.Equal(1, Count("GET http://ip-api.com/json"));
     }
 
-    [Fact]
+    [Fact] // job 2
     public void StartScreenPlaysRecentCollectionAndOnlineIsComingSoon()
     {
         Open(() => { Cleared(1, 2); G.RecentPlayCollectionId = 1; });
@@ -96,7 +96,7 @@ public class MenuTests : GameTest
         Assert.Equal(new[] { true, false, false }, On("UIInGameManager" + M, "UIStartGameManager" + M, "UIPopupManager/TxtContent"));
     }
 
-    [Fact]
+    [Fact] // job 3
     public void BottomBarShowsTabsResyncsSoundAndMovesTheBanner()
     {
         Open(() => Cleared(0, 2), "Collection");
@@ -117,7 +117,7 @@ public class MenuTests : GameTest
         Assert.Equal(hides + 1, Count("[Ads] Hide banner"));
     }
 
-    [Fact]
+    [Fact] // job 4
     public void CollectionRowsShowTitleProgressAvatarAndButton()
     {
         Open(() => { Played(2, 96f); LocalizationManager.SharedInstance.SwitchLanguage(LanguageCode.FR); }, "Collection");
@@ -128,7 +128,7 @@ public class MenuTests : GameTest
     }
 
     // Playing: not cleared, with a star; unplayed and cleared ones are left out.
-    [Fact]
+    [Fact] // job 4
     public void PlayingFilterKeepsStartedUnclearedCollections()
     {
         Open(() => { Cleared(0, 2); G.UnlockCollection(1); Cleared(2, 5); G.ClearCollection(2); }, "Collection");
@@ -138,7 +138,7 @@ public class MenuTests : GameTest
         Assert.Equal(new[] { 0, 1, 2 }, Rows().Select(r => r.CollectionId));
     }
 
-    [Theory]
+    [Theory] // job 5
     [InlineData(0, "COLLECTION::0::LEVEL::0")]
     [InlineData(3, "COLLECTION::0::LEVEL::3")]
     [InlineData(5, null)]
@@ -152,7 +152,7 @@ public class MenuTests : GameTest
         Assert.Equal(level, Started());
     }
 
-    [Fact]
+    [Fact] // job 6
     public void UnlockPopupShowsCollectionAndOffersPremium()
     {
         Open(null, "Collection");
@@ -171,7 +171,7 @@ public class MenuTests : GameTest
     }
 
     // No fill: the loading button shows, and a tap on watch after the video lapsed unlocks nothing.
-    [Theory]
+    [Theory] // job 6
     [InlineData(true)]
     [InlineData(false)]
     public void WatchedVideoUnlocksTheCollectionAndRedrawsItsRow(bool fill)
@@ -187,7 +187,7 @@ public class MenuTests : GameTest
         Assert.True(Logged(fill ? "ACTION=UNLOCK_SUCCESS_VIDEO" : "ACTION=UNLOCK_FAIL_VIDEO"));
     }
 
-    [Fact]
+    [Fact] // job 7
     public void LevelListPlaysAnUnlockedCellAndBackUnloadsTheBundle()
     {
         Open(() => Cleared(0, 5), "Collection");
@@ -202,7 +202,7 @@ public class MenuTests : GameTest
     }
 
     // Levels with star entries and the next are unlocked; a missing star takes 0.2 off the fill.
-    [Fact]
+    [Fact] // job 7
     public void LevelCellsShowLockStarsPercentAndIcons()
     {
         Open(() => Played(1, 91f), "Collection");

@@ -22,7 +22,7 @@ public class PlayTests : GameTest
 
     static int StarsShown => Enumerable.Range(0, 3).Count(i => Shown("UILevelCompleteManager/Stars" + i));
 
-    [Fact]
+    [Fact] // job 8
     public void PlayingALevelWrapsTheLineAndSavesTheResult()
     {
         PlayFrom(2);
@@ -40,7 +40,7 @@ public class PlayTests : GameTest
         Assert.Contains("[Analytics] LEVELS_PLAYED", Log.ToString());
     }
 
-    [Theory]
+    [Theory] // job 8
     [InlineData("1.7166", 3, 0f)]
     [InlineData("1.65", 2, 0.5f)]
     [InlineData("1.6", 1, 0.8f)]
@@ -57,7 +57,7 @@ public class PlayTests : GameTest
         Assert.Equal(new[] { 0, 10, 20, 30 }[stars], Money);
     }
 
-    [Fact]
+    [Fact] // job 8
     public void AReplayKeepsTheBestResultAndPaysOnlyTheFirstClear()
     {
         PlayFrom(2);
@@ -70,7 +70,7 @@ public class PlayTests : GameTest
         Assert.InRange(GameDataManager.SharedInstance.Percent(0, 2), 99f, 100f);
     }
 
-    [Fact]
+    [Fact] // job 8
     public void TheOvershootAllowanceScalesWithTheLevelAndStaysOnRetry()
     {
         // Level 3 has scale 1.5 and length 9: an overshoot of 0.12 is allowed, 0.18 is not.
@@ -81,7 +81,7 @@ public class PlayTests : GameTest
         Assert.Equal(0, StarsShown);
     }
 
-    [Fact]
+    [Fact] // job 14
     public void ASmallOutlineIsDrawnWholeAndTheCameraFitsTheLine()
     {
         PlayFrom(0);
@@ -94,7 +94,7 @@ public class PlayTests : GameTest
         Assert.True(camera.transform.position.y + camera.orthographicSize >= shape.points2[0].y + shape.GetLength() - 0.001f);
     }
 
-    [Fact]
+    [Fact] // job 9
     public void NextPlaysOnAndRetryReplays()
     {
         PlayFrom(2);
@@ -106,7 +106,7 @@ public class PlayTests : GameTest
         Assert.NotNull(Line("ShapeLine"));
     }
 
-    [Fact]
+    [Fact] // jobs 10 and 9
     public void TheBossIsPlayedPieceByPieceThenTheCollectionIsClearedAndLeft()
     {
         PlayFrom(4);
@@ -125,7 +125,7 @@ public class PlayTests : GameTest
         Assert.True(Shown("UIRatePopup/Content"));
     }
 
-    [Fact]
+    [Fact] // job 10
     public void AFailedBossPieceEndsTheRunAndANewRunStartsAfresh()
     {
         PlayFrom(4);
@@ -138,7 +138,7 @@ public class PlayTests : GameTest
         Assert.Equal(2, StarsShown);
     }
 
-    [Fact]
+    [Fact] // job 11
     public void AHintIsPaidOnceALevelAndWithTooFewCoinsOpensTheShop()
     {
         PlayFrom(2);
@@ -156,7 +156,7 @@ public class PlayTests : GameTest
         Assert.Equal(5, Money);
     }
 
-    [Fact]
+    [Fact] // job 12
     public void TheTutorialHoldsToTheFullLengthThenAsksForTheHint()
     {
         PlayFrom(0);
@@ -173,7 +173,7 @@ public class PlayTests : GameTest
         Assert.NotNull(Line("Hint"));
     }
 
-    [Fact]
+    [Fact] // job 13
     public void LevelsLeavesTheGameForTheLevelList()
     {
         PlayFrom(2);

@@ -86,7 +86,7 @@ public class SettingsTests : GameTest
         Assert.Equal("Formes de base", Row(0).TxtCollectionTitle.text);
     }
 
-    [Fact] // issues 4 and 7; blank text isn't sent
+    [Fact] // jobs 19 and 21, issues 4 and 7; blank text isn't sent
     public void FeedbackArrivesAtTheServerAndFailsWithoutIt()
     {
         Serve(); OpenSettings();
