@@ -54,12 +54,16 @@ namespace DG.Tweening
         void Complete()
         {
             if (!started) Start();
-            if (apply != null)
-            {
-                bool backward = loopType == LoopType.Yoyo && loops > 0 && (loops - 1) % 2 == 1;
-                apply(Eval(backward ? 0f : 1f));
-            }
+            ApplyEnd();
             onComplete?.Invoke();
+        }
+
+        // The end value; a yoyo that ends on a backward loop ends at the start.
+        void ApplyEnd()
+        {
+            if (apply == null) return;
+            bool backward = loopType == LoopType.Yoyo && (loops - 1) % 2 == 1;
+            apply(Eval(backward ? 0f : 1f));
         }
 
         void Start()
@@ -116,11 +120,7 @@ namespace DG.Tweening
             int done = duration > 0f ? (int)Math.Min(position / duration, int.MaxValue) : completedLoops + 1;
             if (loops >= 0 && done >= loops)
             {
-                if (apply != null)
-                {
-                    bool backward = loopType == LoopType.Yoyo && (loops - 1) % 2 == 1;
-                    apply(Eval(backward ? 0f : 1f));
-                }
+                ApplyEnd();
                 onUpdate?.Invoke();
                 for (; completedLoops < loops; completedLoops++) onStepComplete?.Invoke();
                 onComplete?.Invoke();
@@ -284,12 +284,6 @@ namespace DG.Tweening
         public static Tweener DOFade(this Graphic target, float endValue, float duration)
         {
             return DOTween.Make(target, () => target.color.a, v => { Color c = target.color; c.a = v; target.color = c; }, endValue, duration);
-        }
-
-        public static Tweener DOAnchorPos(this RectTransform target, Vector2 endValue, float duration, bool snapping = false)
-        {
-            return DOTween.Make(target, () => target.anchoredPosition, v => target.anchoredPosition = Snap(v, snapping), endValue, duration,
-                (a, b, t) => a + (b - a) * t);
         }
 
         public static Tweener DOAnchorPosX(this RectTransform target, float endValue, float duration, bool snapping = false)

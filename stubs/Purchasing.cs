@@ -23,7 +23,6 @@ namespace UnityEngine.Purchasing
     {
         ProductCollection products { get; }
         void InitiatePurchase(Product product);
-        void InitiatePurchase(string productId);
     }
 
     public interface IStoreExtension { }
@@ -78,13 +77,11 @@ namespace UnityEngine.Purchasing
     {
         public decimal localizedPrice { get; private set; }
         public string localizedPriceString { get; private set; }
-        public string isoCurrencyCode { get; private set; }
 
-        public ProductMetadata(decimal localizedPrice, string localizedPriceString, string isoCurrencyCode)
+        public ProductMetadata(decimal localizedPrice, string localizedPriceString)
         {
             this.localizedPrice = localizedPrice;
             this.localizedPriceString = localizedPriceString;
-            this.isoCurrencyCode = isoCurrencyCode;
         }
     }
 
@@ -134,10 +131,10 @@ namespace UnityEngine.Purchasing
 
     public static class UnityPurchasing
     {
-        // The store's catalogue prices every product at 0.99 USD; initialising succeeds at once.
+        // The store's catalogue prices every product at $0.99; initialising succeeds at once.
         public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
         {
-            var products = builder.definitions.Select(d => new Product(d, new ProductMetadata(0.99m, "$0.99", "USD"))).ToArray();
+            var products = builder.definitions.Select(d => new Product(d, new ProductMetadata(0.99m, "$0.99"))).ToArray();
             Debug.Log("[Store] Initialized with " + products.Length + " products");
             var store = new Store(listener, new ProductCollection(products));
             listener.OnInitialized(store, store);
@@ -154,18 +151,6 @@ namespace UnityEngine.Purchasing
             }
 
             public ProductCollection products { get; private set; }
-
-            public void InitiatePurchase(string productId)
-            {
-                var product = products.WithID(productId);
-                if (product == null)
-                {
-                    Debug.Log("[Store] Purchase " + productId + ": unknown product");
-                    listener.OnPurchaseFailed(null, PurchaseFailureReason.ProductUnavailable);
-                    return;
-                }
-                InitiatePurchase(product);
-            }
 
             public void InitiatePurchase(Product product)
             {

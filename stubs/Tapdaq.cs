@@ -12,13 +12,11 @@ namespace Tapdaq
     public class TDAdEvent
     {
         public string adType;
-        public string message;
         public string tag;
 
-        public TDAdEvent(string adType, string message, string tag)
+        public TDAdEvent(string adType, string tag)
         {
             this.adType = adType;
-            this.message = message;
             this.tag = tag;
         }
 
@@ -88,7 +86,7 @@ namespace Tapdaq
             }
             Debug.Log("[Ads] Load " + adType + " " + tag + ": ready");
             ready.Add(adType + ":" + tag);
-            TDCallbacks.RaiseAdAvailable(new TDAdEvent(adType, null, tag));
+            TDCallbacks.RaiseAdAvailable(new TDAdEvent(adType, tag));
         }
 
         // Uses the placement up; false (and nothing shown) when it was not ready.
@@ -122,19 +120,19 @@ namespace Tapdaq
 
         public static void ShowInterstitial(string tag)
         {
-            if (Show("INTERSTITIAL", tag)) TDCallbacks.RaiseAdClosed(new TDAdEvent("INTERSTITIAL", null, tag));
+            if (Show("INTERSTITIAL", tag)) TDCallbacks.RaiseAdClosed(new TDAdEvent("INTERSTITIAL", tag));
         }
 
         public static void ShowVideo(string tag)
         {
-            if (Show("VIDEO", tag)) TDCallbacks.RaiseAdClosed(new TDAdEvent("VIDEO", null, tag));
+            if (Show("VIDEO", tag)) TDCallbacks.RaiseAdClosed(new TDAdEvent("VIDEO", tag));
         }
 
         public static void ShowRewardVideo(string tag, string hashedUserId)
         {
             if (!Show("REWARD_AD", tag)) return;
             TDCallbacks.RaiseRewardVideoValidated(new TDVideoReward { Tag = tag, RewardName = "reward", RewardAmount = 1, RewardValid = true });
-            TDCallbacks.RaiseAdClosed(new TDAdEvent("REWARD_AD", null, tag));
+            TDCallbacks.RaiseAdClosed(new TDAdEvent("REWARD_AD", tag));
         }
 
         // The banner stays loaded while shown, so it can be shown again after a hide.

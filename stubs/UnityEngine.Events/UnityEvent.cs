@@ -11,11 +11,6 @@ namespace UnityEngine.Events
     {
         protected readonly List<Delegate> calls = new List<Delegate>();
 
-        public void RemoveAllListeners()
-        {
-            calls.Clear();
-        }
-
         protected void Add(Delegate call)
         {
             calls.Add(call);

@@ -85,24 +85,17 @@ namespace UnityEngine.UI
 
     public class Slider : Selectable
     {
-        float m_Value, m_MinValue, m_MaxValue = 1f;
-
-        public float minValue { get { return m_MinValue; } set { m_MinValue = value; this.value = m_Value; } }
-        public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; this.value = m_Value; } }
+        float m_Value;
 
         public float value
         {
             get { return m_Value; }
-            set { m_Value = Mathf.Clamp(value, m_MinValue, m_MaxValue); }
+            set { m_Value = Mathf.Clamp01(value); }
         }
     }
 
     public class InputField : Selectable
     {
-        public class SubmitEvent : UnityEvent<string> { }
-
         public string text { get; set; } = string.Empty;
-
-        public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
     }
 }

@@ -19,11 +19,9 @@ namespace UnityEngine
 
     public class AudioClip : Object
     {
-        public float length { get; private set; }
-
-        // A clip of lengthSamples silent samples at that frequency (the stand-in has no sound data).
+        // A named clip; the stand-in has no sound data.
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
-            new AudioClip { name = name, length = (float)lengthSamples / frequency };
+            new AudioClip { name = name };
     }
 
     public class AudioSource : Behaviour
@@ -31,15 +29,9 @@ namespace UnityEngine
         public AudioClip clip;
         public bool loop;
         public float volume = 1f;
-        public bool mute;
-        float endTime = float.NegativeInfinity;
-        bool looping;
-
-        public bool isPlaying => looping || Time.time < endTime;
 
         public void Play()
         {
-            looping = loop;
             Sound(clip, volume, loop);
         }
 
@@ -48,27 +40,13 @@ namespace UnityEngine
             Sound(clip, volume * volumeScale, false);
         }
 
-        public void Stop()
-        {
-            if (isPlaying && clip != null)
-            {
-                Debug.Log("[Sound] stop " + clip.name);
-            }
-            looping = false;
-            endTime = float.NegativeInfinity;
-        }
-
         void Sound(AudioClip c, float v, bool loops)
         {
             if (c == null)
             {
                 return;
             }
-            endTime = Math.Max(endTime, Time.time + c.length);
-            if (!mute)
-            {
-                Debug.Log("[Sound] play " + c.name + " volume " + v.ToString(CultureInfo.InvariantCulture) + (loops ? " loop" : ""));
-            }
+            Debug.Log("[Sound] play " + c.name + " volume " + v.ToString(CultureInfo.InvariantCulture) + (loops ? " loop" : ""));
         }
     }
 

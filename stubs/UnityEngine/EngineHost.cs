@@ -97,24 +97,12 @@ namespace UnityEngine
         // Awake/OnEnable or OnDisable, as the new state asks, in hierarchy order over the subtree.
         internal static void Propagate(GameObject root)
         {
-            foreach (var b in Behaviours(root))
+            foreach (var b in Behaviours(root.Tree()))
                 b.Refresh();
         }
 
-        internal static List<MonoBehaviour> Behaviours(GameObject root)
-        {
-            var list = new List<MonoBehaviour>();
-            void Walk(GameObject go)
-            {
-                foreach (var c in go.components)
-                    if (c is MonoBehaviour b)
-                        list.Add(b);
-                foreach (Transform child in go.transform)
-                    Walk(child.gameObject);
-            }
-            Walk(root);
-            return list;
-        }
+        internal static List<MonoBehaviour> Behaviours(List<GameObject> tree) =>
+            tree.SelectMany(g => g.components.OfType<MonoBehaviour>()).ToList();
 
         // The message method of that name, private or not, the most derived class's one.
         internal static void Send(MonoBehaviour b, string message, object arg = null)
@@ -148,8 +136,6 @@ namespace UnityEngine
         internal static double now;
         public static float time => (float)now;
         public static float deltaTime { get; internal set; }
-        public static float unscaledTime => (float)now;
-        public static float unscaledDeltaTime => deltaTime;
         public static int frameCount { get; internal set; }
     }
 }

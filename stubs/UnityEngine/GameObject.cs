@@ -39,23 +39,6 @@ namespace UnityEngine
         public Component GetComponent(Type type) => components.Find(type.IsInstanceOfType);
         public T[] GetComponents<T>() => components.FindAll(c => c is T).ConvertAll(c => (T)(object)c).ToArray();
 
-        // Active objects only, this one first, then the children depth first (Unity's default).
-        public T GetComponentInChildren<T>()
-        {
-            if (!activeInHierarchy)
-                return default(T);
-            var mine = GetComponent<T>();
-            if (mine != null)
-                return mine;
-            foreach (Transform child in rectTransform)
-            {
-                var found = child.gameObject.GetComponentInChildren<T>();
-                if (found != null)
-                    return found;
-            }
-            return default(T);
-        }
-
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
         public Component AddComponent(Type type)
@@ -81,9 +64,8 @@ namespace UnityEngine
         {
             if (dying)
                 return;
-            var list = EngineHost.Behaviours(this);
-            var all = new List<GameObject>();
-            Collect(this, all);
+            var all = Tree();
+            var list = EngineHost.Behaviours(all);
             all.ForEach(g => g.dying = true);
             foreach (var b in list)
                 b.Shutdown(false);
@@ -114,11 +96,13 @@ namespace UnityEngine
             components.Remove(c);
         }
 
-        static void Collect(GameObject go, List<GameObject> into)
+        // This object and everything under it, in hierarchy order.
+        internal List<GameObject> Tree()
         {
-            into.Add(go);
-            foreach (Transform child in go.rectTransform)
-                Collect(child.gameObject, into);
+            var all = new List<GameObject> { this };
+            foreach (Transform child in rectTransform)
+                all.AddRange(child.gameObject.Tree());
+            return all;
         }
     }
 
@@ -132,7 +116,6 @@ namespace UnityEngine
         public T GetComponent<T>() => owner.GetComponent<T>();
         public Component GetComponent(Type type) => owner.GetComponent(type);
         public T[] GetComponents<T>() => owner.GetComponents<T>();
-        public T GetComponentInChildren<T>() => owner.GetComponentInChildren<T>();
     }
 
     public class Behaviour : Component

@@ -38,12 +38,6 @@ namespace UnityEngine
             Save();
         }
 
-        public static void DeleteAll()
-        {
-            Data.Clear();
-            Save();
-        }
-
         public static void Save()
         {
             Directory.CreateDirectory(Application.persistentDataPath);

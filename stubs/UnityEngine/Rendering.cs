@@ -11,7 +11,6 @@ namespace UnityEngine
     {
         public float orthographicSize = 5f;
         public float aspect = 9f / 16f;
-        public bool orthographic = true;
     }
 
     public class Shader : Object
