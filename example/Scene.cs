@@ -306,7 +306,7 @@ public static class Scene
         button.AddComponent<Button>().onClick.AddListener(handler);
     }
 
-    static Sprite NewSprite(int width, int height)
+    public static Sprite NewSprite(int width, int height)
     {
         return Sprite.Create(new Texture2D(width, height), new Rect(0, 0, width, height), new Vector2(0.5f, 0.5f));
     }

@@ -151,8 +151,6 @@ public class CoinsTests : GameTest
         EngineHost.Frame();
     }
 
-    int Count(string text) => Log.ToString().Split(text).Length - 1;
-
     [Fact] // job 18
     public void AdsLoadAndAResumeAfterThirtySecondsShowsThePauseAd()
     {

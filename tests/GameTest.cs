@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
@@ -75,6 +76,18 @@ public abstract class GameTest : IDisposable
     }
 
     protected static int Money => GameDataManager.SharedInstance.Money;
+
+    protected int Count(string text) => Log.ToString().Split(text).Length - 1;
+
+    /// <summary>
+    /// The rows the collection list shows, top first.
+    /// </summary>
+    protected static UICollectionItem[] Rows()
+    {
+        var content = UICollectionManager.SharedInstance.RecycleScrollRect.content;
+        return Enumerable.Range(0, content.childCount).Select(i => content.GetChild(i).GetComponent<UICollectionItem>())
+            .Where(r => r != null && r.gameObject.activeSelf).ToArray();
+    }
 
     /// <summary>
     /// Marks levels as cleared with 3 stars, as plays of them would.

@@ -12,13 +12,6 @@ public class MenuTests : GameTest
 
     static GameDataManager G => GameDataManager.SharedInstance;
 
-    static UICollectionItem[] Rows()
-    {
-        var content = UICollectionManager.SharedInstance.RecycleScrollRect.content;
-        return Enumerable.Range(0, content.childCount).Select(i => content.GetChild(i).GetComponent<UICollectionItem>())
-            .Where(r => r != null && r.gameObject.activeSelf).ToArray();
-    }
-
     static UILevelItem[] Cells => UILevelManager.SharedInstance.LevelItems.ToArray();
 
     // Level 0 of collection 0 with 3 stars, level 1 with these.
@@ -36,7 +29,6 @@ public class MenuTests : GameTest
     void ClickRow(int id) => Run("click CollectionItem(Clone)#" + (Array.FindIndex(Rows(), r => r.CollectionId == id) + 1), "wait 1");
 
     string[] Lines => Log.ToString().Split('\n');
-    int Count(string text) => Lines.Count(l => l.Contains(text));
     bool Logged(string text) => Count(text) > 0;
 
     static bool[] On(params string[] paths) => paths.Select(Shown).ToArray();

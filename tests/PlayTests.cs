@@ -102,7 +102,7 @@ public class PlayTests : GameTest
         Assert.Contains("COLLECTION::0::LEVEL::3", Log.ToString());
         Assert.False(Shown("UILevelCompleteManager/Content"));
         Run("hold 1.0", "wait 3", "click UILevelCompleteManager/BtnRetry", "wait 1");
-        Assert.Equal(2, Log.ToString().Split("COLLECTION::0::LEVEL::3").Length - 1);
+        Assert.Equal(2, Count("COLLECTION::0::LEVEL::3"));
         Assert.NotNull(Line("ShapeLine"));
     }
 

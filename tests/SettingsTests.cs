@@ -36,15 +36,9 @@ public class SettingsTests : GameTest
     static Toggle Tgl(string name) => Find("UISettingManager/" + name).GetComponent<Toggle>();
     static string Popup => TextOf("UIPopupManager/TxtContent");
     static bool Rated => UIRatePopup.SharedInstance.IsRateForThisVersion;
-    static Sprite NewSprite(int w, int h) => Sprite.Create(new Texture2D(w, h), new Rect(0, 0, w, h), Vector2.zero);
     static float BackgroundWidth => UIBackground.SharedInstance.ImgBG.sprite.rect.width;
 
-    static UICollectionItem Row(int id)
-    {
-        var rows = Find("RecycleScrollRect/Content").transform;
-        return Enumerable.Range(0, rows.childCount).Select(i => rows.GetChild(i).GetComponent<UICollectionItem>())
-            .Single(r => r.gameObject.activeSelf && r.CollectionId == id);
-    }
+    static UICollectionItem Row(int id) => Rows().Single(r => r.CollectionId == id);
 
     void OpenSettings() { Start(); Run(Close, "wait 1", "toggle UIBottomBar/Setting"); }
 
@@ -192,7 +186,7 @@ public class SettingsTests : GameTest
         UIPremiumPopup.SharedInstance.IsPremiumUser = true;
         var data = GameDataManager.SharedInstance;
         data.UnlockCollection(1); data.ClearCollection(1); data.ReceiveCollectionGift(1); data.ClearCollection(2);
-        data.SaveLevelImage(1, 0, NewSprite(32, 16));
+        data.SaveLevelImage(1, 0, Scene.NewSprite(32, 16));
         Start();
         Assert.Equal(new[] { 3, 1 }, StoreageUtils.GetValue<UserCollectionData>("plain").Stars);
         Assert.Equal(5, StoreageUtils.GetValueWithEncryption<UserCollectionData>("secret").Id);
@@ -239,7 +233,7 @@ public class SettingsTests : GameTest
         zoom.SetZoom(1f); Assert.Equal((5f, 0f), (camera.orthographicSize, zoom.transform.position.y));
         var slide = Find("UISubscriptionFeatureSlide").GetComponent<UISubscriptionFeatureSlide>().SnapScrollRect.content;
         Run("wait 1.6"); Assert.Equal(-900f, slide.anchoredPosition.x, 1);
-        var sprites = Enumerable.Range(1, 4).Select(i => NewSprite(i, i)).ToArray();
+        var sprites = Enumerable.Range(1, 4).Select(i => Scene.NewSprite(i, i)).ToArray();
         var anim = new GameObject("Anim").AddComponent<UIFrameByFrameAnim>();
         (anim.ImgAnim, anim.SpritesAnim, anim.AnimTime) = (anim.gameObject.AddComponent<Image>(), sprites, 1f);
         Run("wait 0.4"); Assert.Same(sprites[0], anim.ImgAnim.sprite);
