@@ -12,11 +12,10 @@ namespace Vectrosity
     public class VectorLine
     {
         static readonly List<VectorLine> lines = new List<VectorLine>();
-        static Camera lineCamera;
 
         static VectorLine()
         {
-            EngineHost.OnReset += () => { lines.Clear(); lineCamera = null; };
+            EngineHost.OnReset += lines.Clear;
         }
 
         public static IReadOnlyList<VectorLine> Lines { get { return lines; } }
@@ -50,9 +49,9 @@ namespace Vectrosity
             lines.Add(this);
         }
 
+        // Nothing is rendered, so no camera is needed.
         public static void SetCamera(Camera camera, bool useOrtho)
         {
-            lineCamera = camera;
         }
 
         public static void Destroy(ref VectorLine line)

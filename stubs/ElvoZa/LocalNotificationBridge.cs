@@ -8,11 +8,10 @@ namespace ElvoZa
     public static class LocalNotificationBridge
     {
         public static readonly Dictionary<int, NotificationModel> Scheduled = new Dictionary<int, NotificationModel>();
-        public static int BadgeNumber { get; private set; }
 
         static LocalNotificationBridge()
         {
-            EngineHost.OnReset += () => { Scheduled.Clear(); BadgeNumber = 0; };
+            EngineHost.OnReset += Scheduled.Clear;
         }
 
         public static void RequestNotificationPermissions()
@@ -34,7 +33,6 @@ namespace ElvoZa
 
         public static void SetApplicationBagesNumber(int number)
         {
-            BadgeNumber = number;
             Debug.Log("[Notification] Badge number " + number);
         }
     }
