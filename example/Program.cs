@@ -67,9 +67,9 @@ public static class Program
                     EngineHost.Run(Seconds(argument));
                     return true;
                 case "hold":
-                    Input.SetTouch(true, Vector2.zero);
+                    Input.SetTouch(true);
                     EngineHost.Run(Seconds(argument));
-                    Input.SetTouch(false, Vector2.zero);
+                    Input.SetTouch(false);
                     EngineHost.Frame();
                     return true;
                 case "pause":

@@ -3,8 +3,6 @@ using UnityEngine;
 
 public class Gesture
 {
-    public Vector2 position;
-    public int fingerIndex;
 }
 
 /// <summary>
@@ -27,7 +25,6 @@ public class ElvoZaTouch : MonoBehaviour
         if (Input.touchCount > 0)
         {
             Touch touch = Input.GetTouch(0);
-            lastGesture = new Gesture() { position = touch.position, fingerIndex = touch.fingerId };
             held = touch.phase != TouchPhase.Ended && touch.phase != TouchPhase.Canceled;
             began = touch.phase == TouchPhase.Began;
         }
@@ -36,31 +33,14 @@ public class ElvoZaTouch : MonoBehaviour
         {
             if (began || !wasHeld)
             {
-                Raise(On_TouchStart, lastGesture);
+                On_TouchStart?.Invoke(lastGesture);
             }
-            Raise(On_TouchDown, lastGesture);
+            On_TouchDown?.Invoke(lastGesture);
         }
         else if (wasHeld)
         {
-            Raise(On_TouchUp, lastGesture);
+            On_TouchUp?.Invoke(lastGesture);
         }
         wasHeld = held;
-    }
-
-    // Listeners are never removed by some behaviours (GameManager), so skip destroyed ones.
-    static void Raise(Action<Gesture> handlers, Gesture gesture)
-    {
-        if (handlers == null)
-        {
-            return;
-        }
-        foreach (Action<Gesture> handler in handlers.GetInvocationList())
-        {
-            UnityEngine.Object target = handler.Target as UnityEngine.Object;
-            if ((object)target == null || target)
-            {
-                handler(gesture);
-            }
-        }
     }
 }

@@ -13,7 +13,7 @@ namespace DG.Tweening
 
     public enum Ease { Linear, OutQuad, OutBack, InBack }
     public enum LoopType { Restart, Yoyo }
-    public enum RotateMode { Fast, FastBeyond360, WorldAxisAdd, LocalAxisAdd }
+    public enum RotateMode { Fast }
 
     public class Tween
     {
@@ -240,17 +240,12 @@ namespace DG.Tweening
             return DOTween.Make(target, () => target.localScale, v => target.localScale = v, endValue, duration);
         }
 
-        public static Tweener DOScale(this Transform target, float endValue, float duration)
-        {
-            return target.DOScale(new Vector3(endValue, endValue, endValue), duration);
-        }
-
         public static Tweener DOMove(this Transform target, Vector3 endValue, float duration)
         {
             return DOTween.Make(target, () => target.position, v => target.position = v, endValue, duration);
         }
 
-        // Fast turns each axis the short way round to the end angle.
+        // Turns each axis the short way round to the end angle (Fast).
         public static Tweener DORotate(this Transform target, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast)
         {
             Vector3 start = Vector3.zero, end = endValue;
@@ -259,8 +254,7 @@ namespace DG.Tweening
             tween.startup = () =>
             {
                 start = target.eulerAngles;
-                if (mode == RotateMode.Fast)
-                    end = new Vector3(Shortest(start.x, endValue.x), Shortest(start.y, endValue.y), Shortest(start.z, endValue.z));
+                end = new Vector3(Shortest(start.x, endValue.x), Shortest(start.y, endValue.y), Shortest(start.z, endValue.z));
             };
             return tween;
         }
@@ -289,18 +283,13 @@ namespace DG.Tweening
         public static Tweener DOAnchorPosX(this RectTransform target, float endValue, float duration, bool snapping = false)
         {
             return DOTween.Make(target, () => target.anchoredPosition.x,
-                v => target.anchoredPosition = Snap(new Vector2(v, target.anchoredPosition.y), snapping), endValue, duration);
+                v => target.anchoredPosition = new Vector2(v, target.anchoredPosition.y), endValue, duration);
         }
 
         public static Tweener DOAnchorPosY(this RectTransform target, float endValue, float duration, bool snapping = false)
         {
             return DOTween.Make(target, () => target.anchoredPosition.y,
-                v => target.anchoredPosition = Snap(new Vector2(target.anchoredPosition.x, v), snapping), endValue, duration);
-        }
-
-        static Vector2 Snap(Vector2 v, bool snapping)
-        {
-            return snapping ? new Vector2(MathF.Round(v.x), MathF.Round(v.y)) : v;
+                v => target.anchoredPosition = new Vector2(target.anchoredPosition.x, v), endValue, duration);
         }
     }
 }

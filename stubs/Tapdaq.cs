@@ -6,18 +6,16 @@ using UnityEngine;
 
 namespace Tapdaq
 {
-    public enum TDMBannerSize { STANDARD, LARGE, MEDIUM_RECT, FULL, LEADERBOARD, SMART }
-    public enum TDBannerPosition { TOP, BOTTOM }
+    public enum TDMBannerSize { SMART }
+    public enum TDBannerPosition { TOP }
 
     public class TDAdEvent
     {
         public string adType;
-        public string tag;
 
-        public TDAdEvent(string adType, string tag)
+        public TDAdEvent(string adType)
         {
             this.adType = adType;
-            this.tag = tag;
         }
 
         public bool IsBannerEvent() { return adType == "BANNER"; }
@@ -28,7 +26,6 @@ namespace Tapdaq
 
     public class TDVideoReward
     {
-        public string Tag;
         public string RewardName;
         public int RewardAmount;
         public bool RewardValid;
@@ -86,7 +83,7 @@ namespace Tapdaq
             }
             Debug.Log("[Ads] Load " + adType + " " + tag + ": ready");
             ready.Add(adType + ":" + tag);
-            TDCallbacks.RaiseAdAvailable(new TDAdEvent(adType, tag));
+            TDCallbacks.RaiseAdAvailable(new TDAdEvent(adType));
         }
 
         // Uses the placement up; false (and nothing shown) when it was not ready.
@@ -120,19 +117,19 @@ namespace Tapdaq
 
         public static void ShowInterstitial(string tag)
         {
-            if (Show("INTERSTITIAL", tag)) TDCallbacks.RaiseAdClosed(new TDAdEvent("INTERSTITIAL", tag));
+            if (Show("INTERSTITIAL", tag)) TDCallbacks.RaiseAdClosed(new TDAdEvent("INTERSTITIAL"));
         }
 
         public static void ShowVideo(string tag)
         {
-            if (Show("VIDEO", tag)) TDCallbacks.RaiseAdClosed(new TDAdEvent("VIDEO", tag));
+            if (Show("VIDEO", tag)) TDCallbacks.RaiseAdClosed(new TDAdEvent("VIDEO"));
         }
 
         public static void ShowRewardVideo(string tag, string hashedUserId)
         {
             if (!Show("REWARD_AD", tag)) return;
-            TDCallbacks.RaiseRewardVideoValidated(new TDVideoReward { Tag = tag, RewardName = "reward", RewardAmount = 1, RewardValid = true });
-            TDCallbacks.RaiseAdClosed(new TDAdEvent("REWARD_AD", tag));
+            TDCallbacks.RaiseRewardVideoValidated(new TDVideoReward { RewardName = "reward", RewardAmount = 1, RewardValid = true });
+            TDCallbacks.RaiseAdClosed(new TDAdEvent("REWARD_AD"));
         }
 
         // The banner stays loaded while shown, so it can be shown again after a hide.

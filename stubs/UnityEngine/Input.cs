@@ -6,26 +6,22 @@ namespace UnityEngine
 
     public struct Touch
     {
-        public Vector2 position { get; set; }
         public TouchPhase phase { get; set; }
-        public int fingerId { get; set; }
     }
 
     public static class Input
     {
         static bool held;
-        static Vector2 heldAt;
         static Touch touch;
 
         public static int touchCount { get; private set; }
 
         public static Touch GetTouch(int index) => touch;
 
-        // Host side: the finger is down (at that position) or up, from the next frame on.
-        public static void SetTouch(bool held, Vector2 position)
+        // Host side: the finger is down or up, from the next frame on.
+        public static void SetTouch(bool held)
         {
             Input.held = held;
-            heldAt = position;
         }
 
         // Began on the first frame held, Stationary while held, Ended on the frame after release, then none.
@@ -40,7 +36,6 @@ namespace UnityEngine
                 touch.phase = TouchPhase.Ended;
             else
                 touchCount = 0;
-            touch.position = heldAt;
         }
 
         internal static void Reset()

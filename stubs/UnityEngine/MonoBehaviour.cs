@@ -53,21 +53,18 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(IEnumerator routine) => Coroutine.Start(this, routine, null);
 
-        public Coroutine StartCoroutine(string methodName, object value = null)
+        public Coroutine StartCoroutine(string methodName)
         {
-            int args = value == null ? 0 : 1;
             for (var t = GetType(); t != null; t = t.BaseType)
                 foreach (var m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (m.Name == methodName && m.GetParameters().Length == args && typeof(IEnumerator).IsAssignableFrom(m.ReturnType))
-                        return Coroutine.Start(this, (IEnumerator)m.Invoke(this, args == 0 ? null : new[] { value }), methodName);
+                    if (m.Name == methodName && m.GetParameters().Length == 0 && typeof(IEnumerator).IsAssignableFrom(m.ReturnType))
+                        return Coroutine.Start(this, (IEnumerator)m.Invoke(this, null), methodName);
             Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
             return null;
         }
 
         // By name: only those started by that name.
         public void StopCoroutine(string methodName) => Coroutine.StopWhere(c => ReferenceEquals(c.owner, this) && c.name == methodName);
-        public void StopCoroutine(IEnumerator routine) => Coroutine.StopWhere(c => ReferenceEquals(c.owner, this) && c.routine == routine);
-        public void StopCoroutine(Coroutine routine) => Coroutine.StopWhere(c => ReferenceEquals(c, routine));
         public void StopAllCoroutines() => Coroutine.StopWhere(c => ReferenceEquals(c.owner, this));
     }
 }

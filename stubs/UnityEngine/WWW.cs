@@ -15,7 +15,6 @@ namespace UnityEngine
         Texture2D tex;
         AssetBundle bundle;
 
-        public string url { get; private set; }
         public byte[] bytes { get; private set; }
         public string error { get; private set; }
         public bool isDone => true;
@@ -27,7 +26,6 @@ namespace UnityEngine
         // POST when postData is given, GET otherwise.
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
-            this.url = url;
             try
             {
                 Uri uri = new Uri(url);
@@ -121,7 +119,7 @@ namespace UnityEngine
             string path = Path.Combine(Application.persistentDataPath, "BundleCache", name + "_" + version);
             if (File.Exists(path))
             {
-                return new WWW { url = url, bytes = File.ReadAllBytes(path) };
+                return new WWW { bytes = File.ReadAllBytes(path) };
             }
             WWW www = new WWW(url);
             if (www.error == null)
