@@ -32,15 +32,15 @@ public class CameraZoomController : MonoBehaviour
         if(camera.orthographicSize != cameraSize)
         {
             camera.orthographicSize = cameraSize;
-            transform.position = new Vector3(transform.position.x, (cameraSize - defaultCameraSize) * moveYFactor, transform.position.z);
+            transform.position = new Vector3(transform.position.x, defaultPosY + (cameraSize - defaultCameraSize) * moveYFactor, transform.position.z);
         }
     }
 
     public void SetZoomWithShapeLength(float shapeLength, float lineStartY = 0f)
     {
         // The line grows upward from lineStartY, so the top of the zoomed view,
-        // (size - default) * moveYFactor + size, must reach lineStartY + shapeLength.
-        var scale = (lineStartY + shapeLength + defaultCameraSize * moveYFactor) / (defaultCameraSize * (1 + moveYFactor));
+        // defaultPosY + (size - default) * moveYFactor + size, must reach lineStartY + shapeLength.
+        var scale = (lineStartY - defaultPosY + shapeLength + defaultCameraSize * moveYFactor) / (defaultCameraSize * (1 + moveYFactor));
         SetZoom(Mathf.Max(1f, scale));
     }
 

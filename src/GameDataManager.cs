@@ -335,6 +335,12 @@ public class GameDataManager : MonoBehaviour
         using (WWW www = WWW.LoadFromCacheOrDownload(bundleUrl, collectionData[collectionId].Version))
         {
             yield return www;
+            // Without its bundle the collection has no levels to play, so the screen stays.
+            if (!string.IsNullOrEmpty(www.error))
+            {
+                Tracer.LogError(www.error);
+                yield break;
+            }
             currentCollectionBundle = www.assetBundle;
             AssetBundleRequest request = currentCollectionBundle.LoadAllAssetsAsync<ScriptableCollectionData>();
             yield return request;

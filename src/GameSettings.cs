@@ -51,6 +51,11 @@ public class GameSettings : MonoBehaviour
         settings = CommonUtils.DeserializeObject<SettingsModel>(this.DefaultSettings.text);
         SetupParameters();
     }
+
+    void OnDestroy()
+    {
+        RemoteSettings.Updated -= SetupParameters;
+    }
     
     void SetupParameters()
     {

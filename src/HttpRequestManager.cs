@@ -11,7 +11,7 @@ public class HttpRequestManager : MonoBehaviour
     public static string PLIST_REGISTER_DOMAIN = "api.elvoza.example";
     public static HttpRequestManager SharedInstance;
 
-    private const string API_ELVOZA_FUN_ADDRESS = "http://api.elvoza.example";
+    private const string API_ELVOZA_FUN_ADDRESS = "https://api.elvoza.example";
 
     private const string COUNTRY_NAME_API_ADDRESS = "http://ip-api.com/json";
 
@@ -31,13 +31,14 @@ public class HttpRequestManager : MonoBehaviour
 
     private static Action<string> countryNameCallback;
     private static Action<bool> newUserCallback;
+    private Coroutine countryLookup;
 
     void Awake()
     {
         SharedInstance = this;
 
 		if (PlayerPrefs.GetString (GAME_COUNTRY_NAME_KEY, string.Empty) == string.Empty) {
-			StartCoroutine (GetCountryName (((string name) => {
+			countryLookup = StartCoroutine (GetCountryName (((string name) => {
 				PlayerPrefs.SetString (GAME_COUNTRY_NAME_KEY, name);
                 PlayerPrefs.Save();
             })));
@@ -62,6 +63,8 @@ public class HttpRequestManager : MonoBehaviour
     /// </summary>
     public IEnumerator SendNewUser(Action<bool> finishCallback)
     {
+        // The country look-up started with it ends first, so the country goes with the user.
+        yield return countryLookup;
         string url = API_ELVOZA_FUN_ADDRESS + NEW_USER_ENDPOINT;
         Tracer.LogWarning("SEND_REGISTER::" + url);
 

@@ -82,9 +82,9 @@ public class SpinGame : MonoBehaviour
         // the 60 degree slot. Example: 12 turns, index 2, offset 10 gives 4320 - 120 + 10 = 4210.
         var endDeg = randomRound * ROUND_DEGREE  - itemIndex * ITEM_DEGREE + offsetDeg;
 
-        // The angle is negated so the wheel turns clockwise. OutQuad slows it down near the final
-        // slot.
-        Wheel.DORotate(new Vector3(0,0, - endDeg), ROTATE_TIME, RotateMode.Fast).SetEase(Ease.OutQuad).OnComplete(() =>
+        // The angle is negated so the wheel turns clockwise, through every whole turn. OutQuad slows
+        // it down near the final slot.
+        Wheel.DORotate(new Vector3(0,0, - endDeg), ROTATE_TIME, RotateMode.FastBeyond360).SetEase(Ease.OutQuad).OnComplete(() =>
         {
             winValue = winValues[itemIndex];
             TxtWinValue.gameObject.SetActive(true);

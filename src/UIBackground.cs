@@ -23,6 +23,12 @@ public class UIBackground : MonoBehaviour
         // Ten pixels wider than the panel, so the pan stops just before the image's right edge
         // enters view.
         screenWidth = GetComponent<RectTransform>().rect.width + 10f;
+        // A background changed before this Start already pans with no screen width; that pan stops here.
+        if (moveTween != null)
+        {
+            moveTween.Rewind();
+            moveTween.Kill();
+        }
         MoveBG();
     }
 

@@ -91,9 +91,8 @@ public class UICollectionManager : MonoBehaviour, IRecycleListDataSource
 
     public string GetTitle(int collectionId)
     {
-        // Indexes the current list by position, so with the Playing filter an id does not match
-        // its position.
-        return data[collectionId].Title;
+        // Looked up in every collection, as ids index them, whatever filter the list shows.
+        return GameDataManager.SharedInstance.CollectionData[collectionId].Title;
     }
 
     void HandleOn_ToggleOn(bool isOn, FilterType type) {
@@ -201,8 +200,8 @@ public class UICollectionManager : MonoBehaviour, IRecycleListDataSource
             GameDataManager.SharedInstance.UnlockCollection(allCollections[i].Id);
         }
 
-        // Shows every collection in data order, whatever filter toggle is on.
-        Init(allCollections);
+        // Redraws the list under the filter toggle that is on.
+        Refresh();
     }
 
     public int NumberOfRow()

@@ -35,6 +35,11 @@ public class UIFrameByFrameAnim : MonoBehaviour
             tween.TogglePause();
     }
 
+    private void OnDestroy()
+    {
+        StartAnim(false);
+    }
+
     private void StartAnim(bool isStart)
     {
         if (isStart)

@@ -24,11 +24,9 @@ public class UITutorialManager : MonoBehaviour {
     public void PlayTutorialStep1(){
         IsPlayingTutorial = true;
         UIInGameManager.SharedInstance.SetButtonsInteraction(false);
-        // The image is only activated after the fade finishes, so the fade runs on an image that
-        // is still inactive.
-        Step1Hold.DOFade(0.6f, 0.3f).OnComplete(delegate {
-            Step1Hold.gameObject.SetActive(true);
-        });
+        // The image shows first, so its fade is seen.
+        Step1Hold.gameObject.SetActive(true);
+        Step1Hold.DOFade(0.6f, 0.3f);
         Step1Release.gameObject.SetActive(false);
         ElvoZaTouch.On_TouchStart += PlayTutorialStep1_Hold;
         ElvoZaTouch.On_TouchUp += PlayTutorialStep1_Release;

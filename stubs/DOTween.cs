@@ -13,7 +13,7 @@ namespace DG.Tweening
 
     public enum Ease { Linear, OutQuad, OutBack, InBack }
     public enum LoopType { Restart, Yoyo }
-    public enum RotateMode { Fast }
+    public enum RotateMode { Fast, FastBeyond360 }
 
     public class Tween
     {
@@ -245,7 +245,8 @@ namespace DG.Tweening
             return DOTween.Make(target, () => target.position, v => target.position = v, endValue, duration);
         }
 
-        // Turns each axis the short way round to the end angle (Fast).
+        // Turns each axis the short way round to the end angle (Fast), or all the way to the end
+        // value, whole turns included (FastBeyond360).
         public static Tweener DORotate(this Transform target, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast)
         {
             Vector3 start = Vector3.zero, end = endValue;
@@ -254,7 +255,8 @@ namespace DG.Tweening
             tween.startup = () =>
             {
                 start = target.eulerAngles;
-                end = new Vector3(Shortest(start.x, endValue.x), Shortest(start.y, endValue.y), Shortest(start.z, endValue.z));
+                end = mode == RotateMode.FastBeyond360 ? endValue
+                    : new Vector3(Shortest(start.x, endValue.x), Shortest(start.y, endValue.y), Shortest(start.z, endValue.z));
             };
             return tween;
         }

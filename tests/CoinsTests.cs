@@ -20,7 +20,9 @@ public class CoinsTests : GameTest
 
     int Spin()
     {
-        Run("click UIInGameManager/BtnWheel", "wait 7");
+        Run("click UIInGameManager/BtnWheel", "wait 2");
+        Assert.True(Find("SpinGame/Wheel").transform.eulerAngles.z < -360f, "the wheel spins whole turns");
+        Run("wait 5");
         var won = int.Parse(new string(TextOf("SpinGame/TxtWinValue").Where(char.IsDigit).ToArray()));
         Assert.Contains(won, GameSettings.SharedInstance.Settings.SpinWins);
         return won;

@@ -38,7 +38,8 @@ public abstract class GameTest : IDisposable
     }
 
     /// <summary>
-    /// Starts the server stand-in on a free port with that data folder, as the game's proxy.
+    /// Starts the server stand-in on a free port with that data folder, as the game's proxy, its
+    /// certificate trusted.
     /// </summary>
     protected static WebApplication Serve(string folder, string country)
     {
@@ -47,6 +48,7 @@ public abstract class GameTest : IDisposable
         int port = ((IPEndPoint)free.LocalEndpoint).Port;
         free.Stop();
         HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:" + port);
+        Environment.SetEnvironmentVariable("EXTRA_CA_CERTS", Path.Combine(folder, "server-cert.pem"));
         return GameServerStandIn.Start(port, folder, country);
     }
 

@@ -137,6 +137,11 @@ public class MenuTests : GameTest
     public void PlayingACollectionStartsItsFirstUnplayedLevel(int played, string level)
     {
         Open(played > 0 ? () => Cleared(0, played) : null, "Collection");
+        // A bundle that can't be had leaves the list as it was.
+        var bundle = Path.Combine(Data, "BundleCache", "collection_0_1");
+        File.Move(bundle, bundle + ".away"); ClickRow(0);
+        Assert.True(Shown("UICollectionManager" + M) && Logged("Error: Invalid URI") && !Logged("Exception"));
+        File.Move(bundle + ".away", bundle);
         ClickRow(0);
         Assert.True(G.IsUnlockCollection(0));
         Assert.Equal(5, G.CollectionData[0].Levels.Count);

@@ -114,6 +114,7 @@ public class SettingsTests : GameTest
         Assert.Equal(new[] { 0, 1, 2, 3 }, Ids);
         Assert.True(File.Exists(Path.Combine(Data, "BundleCache", "collection_3_1")));
         Assert.Contains("\"Game\":\"Draw Shape\"", Assert.Single(File.ReadAllLines(ServerFile("users.jsonl"))));
+        Assert.Contains("[Server] POST https://api.elvoza.example/user -> 200", Log.ToString());
         StopServer(); Start();
         Run(Close, "wait 1", "toggle UIBottomBar/Collection");
         Assert.Equal("Arrows", Row(3).TxtCollectionTitle.text);
@@ -228,9 +229,15 @@ public class SettingsTests : GameTest
         Assert.Equal("Portrait3x4 Portrait2x3 Portrait9x16 Portrait9x195 Unknow", string.Join(" ", new[] { 0.75f, 0.7f, 0.5625f, 0.47f, 0.4f }
             .Select(aspect => { camera.aspect = aspect; return UIDeviceType.GetType(camera); })));
         Assert.Equal("Polygons", UICollectionManager.SharedInstance.GetTitle(1));
+        Find("UICollectionManager/TglPlaying").GetComponent<Toggle>().isOn = true; Assert.Equal("Stars", UICollectionManager.SharedInstance.GetTitle(2));
         var zoom = CameraZoomController.SharedInstance;
         zoom.SetZoom(2f); Assert.Equal((10f, 3.5f), (camera.orthographicSize, (float)Math.Round(zoom.transform.position.y, 3)));
         zoom.SetZoom(1f); Assert.Equal((5f, 0f), (camera.orthographicSize, zoom.transform.position.y));
+        // A camera that starts higher zooms from its own height.
+        var raised = new GameObject("Raised").AddComponent<Camera>();
+        raised.transform.position = new Vector3(0f, 1f, -10f);
+        zoom = raised.gameObject.AddComponent<CameraZoomController>(); Run("wait 0.1");
+        zoom.SetZoom(2f); Assert.Equal(4.5f, (float)Math.Round(raised.transform.position.y, 3));
         var slide = Find("UISubscriptionFeatureSlide").GetComponent<UISubscriptionFeatureSlide>().SnapScrollRect.content;
         Run("wait 1.6"); Assert.Equal(-900f, slide.anchoredPosition.x, 1);
         var sprites = Enumerable.Range(1, 4).Select(i => Scene.NewSprite(i, i)).ToArray();

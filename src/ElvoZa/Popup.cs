@@ -51,7 +51,7 @@ namespace ElvoZa
         {
             Singleton<SoundManager>.SharedInstance.PlaySound("button");
             btnClose.SetActive(false);
-            HandleOnButton_NoClicked();
+            HidePopup(false);
         }
 
 		public void HandleOnButton_YesClicked()

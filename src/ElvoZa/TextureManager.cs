@@ -76,6 +76,7 @@ namespace ElvoZa
             catch (Exception ex)
             {
                 Debug.LogError(ex.Message);
+                finishCallback(null);
             }
         }
 
@@ -90,17 +91,20 @@ namespace ElvoZa
                 {
                     string md5 = CalculateMD5Hash(url);
                     Directory.CreateDirectory(SavePath());
-                    File.WriteAllBytes(FilePath(md5), request.texture.EncodeToPNG());
+                    Texture2D texture = request.texture;
+                    File.WriteAllBytes(FilePath(md5), texture.EncodeToPNG());
 
-                    finishCallback(request.texture);
+                    finishCallback(texture);
                 }
                 catch (Exception ex)
                 {
                     Debug.LogError(ex.Message);
+                    finishCallback(null);
                 }
             }
             else
                 finishCallback(null);
+            request.Dispose();
         }
 
         public static string FilePath(string url)

@@ -1,11 +1,14 @@
 // Stand-in for UnityEngine's WWW (Unity can't be had here). Synchronous: the request is done when the
 // constructor returns. http(s) goes out through HttpClient (the environment's proxy, 10 s timeout),
-// file:// reads the file.
+// file:// reads the file. As on a device with a user-installed CA, a PEM file named by EXTRA_CA_CERTS
+// (read at each request) holds roots trusted besides the system's.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Http;
+using System.Net.Security;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 
 namespace UnityEngine
@@ -41,7 +44,14 @@ namespace UnityEngine
                     }
                     return;
                 }
-                using (var client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) })
+                var handler = new SocketsHttpHandler();
+                string extraRoots = Environment.GetEnvironmentVariable("EXTRA_CA_CERTS");
+                if (!string.IsNullOrEmpty(extraRoots))
+                {
+                    handler.SslOptions.RemoteCertificateValidationCallback = (sender, cert, chain, errors) =>
+                        errors == SslPolicyErrors.None || errors == SslPolicyErrors.RemoteCertificateChainErrors && BuildsTo(extraRoots, cert, chain);
+                }
+                using (var client = new HttpClient(handler) { Timeout = TimeSpan.FromSeconds(10) })
                 using (var request = new HttpRequestMessage(postData != null ? HttpMethod.Post : HttpMethod.Get, uri))
                 {
                     string contentType = "application/x-www-form-urlencoded";
@@ -79,6 +89,21 @@ namespace UnityEngine
         }
 
         WWW() { }
+
+        // The server's chain, with the certificates it sent, ends at a root in that file.
+        static bool BuildsTo(string rootsFile, X509Certificate cert, X509Chain sent)
+        {
+            using (var chain = new X509Chain())
+            {
+                chain.ChainPolicy.TrustMode = X509ChainTrustMode.CustomRootTrust;
+                chain.ChainPolicy.CustomTrustStore.ImportFromPemFile(rootsFile);
+                foreach (X509ChainElement e in sent.ChainElements)
+                {
+                    chain.ChainPolicy.ExtraStore.Add(e.Certificate);
+                }
+                return chain.Build(new X509Certificate2(cert));
+            }
+        }
 
         void Fail(string message)
         {
