@@ -121,7 +121,7 @@ public class GameManager : MonoBehaviour
 
 		var levelPrefab = GetLevelPrefab(collectionId, levelId, bossLevelId);
 
-		var levelObject = (GameObject)Instantiate(levelPrefab);
+		var levelObject = Instantiate(levelPrefab);
 		levelObject.transform.parent = this.transform;
 		levelObject.transform.localScale = levelPrefab.transform.localScale;
 		levelObject.transform.localPosition = levelPrefab.transform.localPosition;

@@ -39,7 +39,7 @@ public class PoolManager : MonoBehaviour
 		// Instantiate object
 		if (needSpawnObject == null) 
 		{
-			needSpawnObject = (GameObject)Instantiate (prefab);
+			needSpawnObject = Instantiate (prefab);
 			// New objects are parented to the pool and stay in its list for reuse.
 			needSpawnObject.transform.SetParent (this.transform);
 

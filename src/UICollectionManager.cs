@@ -221,7 +221,7 @@ public class UICollectionManager : MonoBehaviour, IRecycleListDataSource
 
         if (myCell == null)
         {
-            GameObject arrow = Instantiate(CollectionItemPrefab) as GameObject;
+            GameObject arrow = Instantiate(CollectionItemPrefab);
             RectTransform rectTransform = arrow.GetComponent<RectTransform>();
             rectTransform.SetParent(RecycleScrollRect.content);
             // Zero width offset lets the row stretch to the content width through its anchors.

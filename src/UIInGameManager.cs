@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using DG.Tweening;
 using ElvoZa;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.UI;
 
 /// <summary>
@@ -31,24 +30,24 @@ public class UIInGameManager : MonoBehaviour
 		// This must be set in Awake so that other scripts can call SharedInstance from their Start
 		// or later.
 		UIInGameManager.SharedInstance = this;
-		((Component)this.Transitioner.MovingRectTransform).gameObject.SetActive(false);
-		((UnityEvent)this.BtnHint.onClick).AddListener(delegate
+		this.Transitioner.MovingRectTransform.gameObject.SetActive(false);
+		this.BtnHint.onClick.AddListener(delegate
 		{
 			this.HandleOn_ButtonHintClick();
 		});
-		((UnityEvent)this.BtnLevels.onClick).AddListener(delegate
+		this.BtnLevels.onClick.AddListener(delegate
 		{
 			this.HandleOn_ButtonLevelsClick();
 		});
-		((UnityEvent)this.BtnWheel.onClick).AddListener(delegate
+		this.BtnWheel.onClick.AddListener(delegate
 		{
-			((Component)this.BtnWheel).gameObject.SetActive(false);
+			this.BtnWheel.gameObject.SetActive(false);
 			// The wheel button hides itself when pressed. ShowInGameElements brings it back only
 			// while the spinner is available.
 			SpinGame.SharedInstance.Show();
 		});
-		((Component)this.BtnHint).gameObject.SetActive(true);
-		((Component)this.BtnWheel).gameObject.SetActive(false);
+		this.BtnHint.gameObject.SetActive(true);
+		this.BtnWheel.gameObject.SetActive(false);
 	}
 
 	private void Start()
@@ -90,13 +89,13 @@ public class UIInGameManager : MonoBehaviour
 			return;
 		}
 		int moneyAdded = 0;
-		int num = (money >= moneyPerItem) ? Mathf.CeilToInt((float)money / (float)moneyPerItem) : 1;
+		int num = (money >= moneyPerItem) ? Mathf.CeilToInt((float)money / moneyPerItem) : 1;
 		float delayTimeBetweenItems = 0.12f;
 		// Flatten z so the gems fly in the UI plane.
 		endPos.z = 0f;
 		for (int i = 0; i < num; i++)
 		{
-			DOVirtual.DelayedCall(delayTimeBetweenItems * (float)i, delegate
+			DOVirtual.DelayedCall(delayTimeBetweenItems * i, delegate
 			{
 				GameObject gameObject = PoolManager.SharedInstance.Spawn(this.GemPrefab.name, this.GemPrefab);
 				gameObject.transform.position = startPos;
@@ -130,12 +129,12 @@ public class UIInGameManager : MonoBehaviour
 	{
 		if (SpinGame.SharedInstance.CheckSpinnerAvailable())
 		{
-			if (!((Component)this.BtnWheel).gameObject.activeSelf)
+			if (!this.BtnWheel.gameObject.activeSelf)
 			{
-				((Component)this.BtnWheel).gameObject.SetActive(true);
+				this.BtnWheel.gameObject.SetActive(true);
 				// Remember the button's designed x, snap it to 0 at once, then after 2 s ease it
 				// back to that x. The slide only plays when the button was hidden.
-				RectTransform component = ((Component)this.BtnWheel).GetComponent<RectTransform>();
+				RectTransform component = this.BtnWheel.GetComponent<RectTransform>();
 				float x = component.anchoredPosition.x;
 				ShortcutExtensions46.DOAnchorPosX(component, 0f, 0f, false);
 				ShortcutExtensions46.DOAnchorPosX(component, x, 0.2f, false).SetEase(Ease.OutBack).SetDelay(2f);
@@ -143,7 +142,7 @@ public class UIInGameManager : MonoBehaviour
 		}
 		else
 		{
-			((Component)this.BtnWheel).gameObject.SetActive(false);
+			this.BtnWheel.gameObject.SetActive(false);
 		}
 	}
 
@@ -154,8 +153,8 @@ public class UIInGameManager : MonoBehaviour
 
 	public void SetButtonsInteraction(bool interactable)
 	{
-		((Selectable)UIInGameManager.SharedInstance.BtnLevels).interactable = interactable;
-		((Selectable)UIInGameManager.SharedInstance.BtnWheel).interactable = interactable;
-		((Selectable)UIInGameManager.SharedInstance.BtnUserMoney).interactable = interactable;
+		UIInGameManager.SharedInstance.BtnLevels.interactable = interactable;
+		UIInGameManager.SharedInstance.BtnWheel.interactable = interactable;
+		UIInGameManager.SharedInstance.BtnUserMoney.interactable = interactable;
 	}
 }

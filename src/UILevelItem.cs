@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using ElvoZa;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.UI;
 
 public class UILevelItem : MonoBehaviour
@@ -25,7 +24,7 @@ public class UILevelItem : MonoBehaviour
 
 	private void Awake()
 	{
-		((UnityEvent)this.BtnLevel.onClick).AddListener(delegate
+		this.BtnLevel.onClick.AddListener(delegate
 		{
 			Singleton<SoundManager>.SharedInstance.PlaySound("button", false, 1f);
 			if (this.OnClick != null)
@@ -41,7 +40,7 @@ public class UILevelItem : MonoBehaviour
 	public void Init(int levelId, bool unlocked, int starNumber, float percent, Sprite levelImg, bool isBossLevel, bool isGiftLevel)
 	{
 		this.levelId = levelId;
-		((Selectable)this.BtnLevel).interactable = unlocked;
+		this.BtnLevel.interactable = unlocked;
 		this.IconBoss.SetActive(isBossLevel);
 		this.IconGift.SetActive(isGiftLevel);
 		if (unlocked)
@@ -49,7 +48,7 @@ public class UILevelItem : MonoBehaviour
 			this.PanelUnlocked.SetActive(true);
 			this.PanelLocking.SetActive(false);
 			this.ImgLevel.sprite = levelImg;
-			((Graphic)this.ImgLevel).color = ((starNumber == 0) ? Color.black : Color.white);
+			this.ImgLevel.color = ((starNumber == 0) ? Color.black : Color.white);
 			if (starNumber == 0 || starNumber == this.Stars.Count)
 			{
 				this.ImgLevel.fillAmount = 1f;
@@ -57,13 +56,13 @@ public class UILevelItem : MonoBehaviour
 			else
 			{
 				// For example, with 3 star slots and 1 star earned, the fill is 1 - 2 × 0.2 = 0.6.
-				this.ImgLevel.fillAmount = 1f - (float)(this.Stars.Count - starNumber) * 0.2f;
+				this.ImgLevel.fillAmount = 1f - (this.Stars.Count - starNumber) * 0.2f;
 			}
 			for (int i = 0; i < this.Stars.Count; i++)
 			{
 				this.Stars[i].SetActive(i < starNumber);
 			}
-			((Component)this.TxtPercent).gameObject.SetActive(percent > 0f);
+			this.TxtPercent.gameObject.SetActive(percent > 0f);
 			// The text is always set, but it is only shown when progress is above 0.
 			this.TxtPercent.text = $"{percent:F1}%";
 		}

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using DG.Tweening;
 using ElvoZa;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.UI;
 
 public class UILevelManager : MonoBehaviour
@@ -22,11 +21,11 @@ public class UILevelManager : MonoBehaviour
 	private void Awake()
 	{
 		UILevelManager.SharedInstance = this;
-		((UnityEvent)this.BtnBack.onClick).AddListener(delegate
+		this.BtnBack.onClick.AddListener(delegate
 		{
 			this.HandleOn_ButtonBackClick();
 		});
-		((Component)this.Transitioner.MovingRectTransform).gameObject.SetActive(false);
+		this.Transitioner.MovingRectTransform.gameObject.SetActive(false);
 	}
 
 	/// <summary>
@@ -70,11 +69,11 @@ public class UILevelManager : MonoBehaviour
 		List<int> list = GameDataManager.SharedInstance.Stars(collectionId);
 		int num = (list == null) ? 0 : list.Count;
 		int num2 = (num > 0) ? (num - 1) : 0;
-		RectTransform component = ((Component)this.LevelItems[num2]).GetComponent<RectTransform>();
+		RectTransform component = this.LevelItems[num2].GetComponent<RectTransform>();
 		// Turn the cell's distance from the content's top into a scroll offset, allowing a 30-unit
 		// margin and the cell's pivot.
 		float num3 = Mathf.Abs(component.anchoredPosition.y) - 30f;
-		float num4 = this.SRLevel.content.rect.height - ((Component)this.SRLevel).GetComponent<RectTransform>().rect.height;
+		float num4 = this.SRLevel.content.rect.height - this.SRLevel.GetComponent<RectTransform>().rect.height;
 		if (component.pivot.y == 0.5f)
 		{
 			num3 -= component.rect.height / 2f;

@@ -1,7 +1,6 @@
 using System;
 using ElvoZa;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.UI;
 
 /// <summary>
@@ -20,11 +19,11 @@ public class UIPopupManager : MonoBehaviour
 	private void Awake()
 	{
 		UIPopupManager.SharedInstance = this;
-		((UnityEvent)this.BtnOk.onClick).AddListener(delegate
+		this.BtnOk.onClick.AddListener(delegate
 		{
 			this.HandleOn_ButtonOkClick();
 		});
-		((UnityEvent)this.BtnCancel.onClick).AddListener(delegate
+		this.BtnCancel.onClick.AddListener(delegate
 		{
 			this.HandleOn_ButtonCancelClick();
 		});
@@ -39,13 +38,13 @@ public class UIPopupManager : MonoBehaviour
 		TxtContent.text = content;
 		if (isConfirmPopup)
 		{
-			((Component)this.BtnOk).gameObject.SetActive(true);
-			((Component)this.BtnCancel).gameObject.SetActive(false);
+			this.BtnOk.gameObject.SetActive(true);
+			this.BtnCancel.gameObject.SetActive(false);
 		}
 		else
 		{
-			((Component)this.BtnOk).gameObject.SetActive(true);
-			((Component)this.BtnCancel).gameObject.SetActive(true);
+			this.BtnOk.gameObject.SetActive(true);
+			this.BtnCancel.gameObject.SetActive(true);
 		}
 	}
 
