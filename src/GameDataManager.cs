@@ -313,8 +313,8 @@ public class GameDataManager : MonoBehaviour
                     yield return bundleWWW;
                     if (string.IsNullOrEmpty(bundleWWW.error))
                     {
-                        var spriteGet = bundleWWW.assetBundle.LoadAllAssets<ScriptableCollectionData>()[0].Avatar;
-                        SaveCollectionAvatar(collectionData[i].Id, spriteGet);
+                        var avatar = bundleWWW.assetBundle.LoadAllAssets<ScriptableCollectionData>()[0].Avatar;
+                        SaveCollectionAvatar(collectionData[i].Id, avatar);
 
                         collectionData[i].IsCached = true;
 

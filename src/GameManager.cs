@@ -17,7 +17,7 @@ public class GameManager : MonoBehaviour
 		PASTING_LINE
 	}
 
-	public static readonly int START_PER_LEVEL = 3;
+	public static readonly int STARS_PER_LEVEL = 3;
 
 	[Header("SHAPE CONFIG")]
 	public Material ShapeMaterial;

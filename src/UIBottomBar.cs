@@ -24,7 +24,7 @@ public class UIBottomBar : MonoBehaviour
     /// Raised through the setter and on every tab switch. The setter calls it without a null check,
     /// so it throws when there are no subscribers.
     /// </summary>
-    public System.Action<TabType> OnChangeTap;    
+    public System.Action<TabType> OnChangeTab;    
 
     public static UIBottomBar SharedInstance;
     public List<TabPair> Tabs;
@@ -41,7 +41,7 @@ public class UIBottomBar : MonoBehaviour
         set
         {
             currentTab = value;
-            OnChangeTap(currentTab);
+            OnChangeTab(currentTab);
         }
     }
 
@@ -56,7 +56,7 @@ public class UIBottomBar : MonoBehaviour
             Tabs[i].TabToggle.onValueChanged.AddListener(HandleOnToggleChange);
         }
 
-        // Set on the field directly so Awake does not raise OnChangeTap.
+        // Set on the field directly so Awake does not raise OnChangeTab.
         currentTab = TabType.Library;
     }
 
@@ -85,8 +85,8 @@ public class UIBottomBar : MonoBehaviour
                     Tabs[i].TabContent[j].SetActive(true);
                 }
 
-                if (OnChangeTap != null)
-                    OnChangeTap(Tabs[i].TabType);
+                if (OnChangeTab != null)
+                    OnChangeTab(Tabs[i].TabType);
             }
         }
     }

@@ -39,7 +39,7 @@ public class UICollectionItem : RecycleItem
         base.Awake();
 
         GetComponent<Button>().onClick.AddListener(() => {
-            HandleOn_ButotnClick();
+            HandleOn_ButtonClick();
         });
     }
 
@@ -56,7 +56,7 @@ public class UICollectionItem : RecycleItem
 
         // Total possible is level count times stars per level, e.g. 30 levels at 3 stars shows
         // "x/90".
-        TxtStars.text = string.Format("{0}/{1}", sumStars, UILevelManager.SharedInstance.LevelCount * GameManager.START_PER_LEVEL);
+        TxtStars.text = string.Format("{0}/{1}", sumStars, UILevelManager.SharedInstance.LevelCount * GameManager.STARS_PER_LEVEL);
         // The percent badge hides until some progress exists.
         TxtPercent.transform.parent.gameObject.SetActive(percent > 0f);
         TxtPercent.text = string.Format("{0:F1}%", percent);
@@ -96,7 +96,7 @@ public class UICollectionItem : RecycleItem
         }
     }
 
-    void HandleOn_ButotnClick()
+    void HandleOn_ButtonClick()
     {
         // Must match the button choice in Init: unlocked or free plays, anything else asks to
         // unlock.

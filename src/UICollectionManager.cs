@@ -116,20 +116,20 @@ public class UICollectionManager : MonoBehaviour, IRecycleListDataSource
             var allCollectionData = GameDataManager.SharedInstance.CollectionData;
             // Playing means not cleared and with at least one star earned; ids with no collection
             // data are skipped.
-            var commingList = GameDataManager.SharedInstance.UserCollectionData.Where(x => !x.IsClear).OrderBy(x => x.Id).ToList();
-            var commingType = new List<CollectionData>();
-            for (int i = 0; i < commingList.Count; i++) {
+            var unclearedCollections = GameDataManager.SharedInstance.UserCollectionData.Where(x => !x.IsClear).OrderBy(x => x.Id).ToList();
+            var playingCollections = new List<CollectionData>();
+            for (int i = 0; i < unclearedCollections.Count; i++) {
                 for (int j = 0; j < allCollectionData.Count; j++) {
-                    if (commingList[i].Id == allCollectionData[j].Id) {
-                        var stars = commingList[i].Stars.Sum();
+                    if (unclearedCollections[i].Id == allCollectionData[j].Id) {
+                        var stars = unclearedCollections[i].Stars.Sum();
                         if (stars > 0) {
-                            commingType.Add(allCollectionData[j]);
+                            playingCollections.Add(allCollectionData[j]);
                         }
                     }
                 }
             }
 
-            Init(commingType);
+            Init(playingCollections);
         }
     }
 
@@ -221,12 +221,12 @@ public class UICollectionManager : MonoBehaviour, IRecycleListDataSource
 
         if (myCell == null)
         {
-            GameObject arrow = Instantiate(CollectionItemPrefab);
-            RectTransform rectTransform = arrow.GetComponent<RectTransform>();
+            GameObject collectionItem = Instantiate(CollectionItemPrefab);
+            RectTransform rectTransform = collectionItem.GetComponent<RectTransform>();
             rectTransform.SetParent(RecycleScrollRect.content);
             // Zero width offset lets the row stretch to the content width through its anchors.
             rectTransform.sizeDelta = new Vector2(0, rectTransform.sizeDelta.y);
-            myCell = arrow.GetComponent<UICollectionItem>();
+            myCell = collectionItem.GetComponent<UICollectionItem>();
             // Callbacks are set only once, when the row is created; reused rows keep them.
             myCell.OnButtonPlayClick = HandleOnCollection_ButtonPlayClick;
             myCell.OnButtonUnlockClick = HandleOnCollection_ButtonUnlockClick;

@@ -89,18 +89,18 @@ public class UIInGameManager : MonoBehaviour
 			return;
 		}
 		int moneyAdded = 0;
-		int num = (money >= moneyPerItem) ? Mathf.CeilToInt((float)money / moneyPerItem) : 1;
+		int gemCount = (money >= moneyPerItem) ? Mathf.CeilToInt((float)money / moneyPerItem) : 1;
 		float delayTimeBetweenItems = 0.12f;
 		// Flatten z so the gems fly in the UI plane.
 		endPos.z = 0f;
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < gemCount; i++)
 		{
 			DOVirtual.DelayedCall(delayTimeBetweenItems * i, delegate
 			{
-				GameObject gameObject = PoolManager.SharedInstance.Spawn(this.GemPrefab.name, this.GemPrefab);
-				gameObject.transform.position = startPos;
-				gameObject.transform.localScale = this.GemPrefab.transform.localScale;
-				gameObject.GetComponent<UIGemAnim>().StartAnimation(endPos, duration, delegate
+				GameObject gem = PoolManager.SharedInstance.Spawn(this.GemPrefab.name, this.GemPrefab);
+				gem.transform.position = startPos;
+				gem.transform.localScale = this.GemPrefab.transform.localScale;
+				gem.GetComponent<UIGemAnim>().StartAnimation(endPos, duration, delegate
 				{
 					// Credit a full chunk while it still fits. The last gem adds only the
 					// remainder, so the total credited never goes past money.
@@ -134,10 +134,10 @@ public class UIInGameManager : MonoBehaviour
 				this.BtnWheel.gameObject.SetActive(true);
 				// Remember the button's designed x, snap it to 0 at once, then after 2 s ease it
 				// back to that x. The slide only plays when the button was hidden.
-				RectTransform component = this.BtnWheel.GetComponent<RectTransform>();
-				float x = component.anchoredPosition.x;
-				ShortcutExtensions46.DOAnchorPosX(component, 0f, 0f, false);
-				ShortcutExtensions46.DOAnchorPosX(component, x, 0.2f, false).SetEase(Ease.OutBack).SetDelay(2f);
+				RectTransform wheelTransform = this.BtnWheel.GetComponent<RectTransform>();
+				float x = wheelTransform.anchoredPosition.x;
+				ShortcutExtensions46.DOAnchorPosX(wheelTransform, 0f, 0f, false);
+				ShortcutExtensions46.DOAnchorPosX(wheelTransform, x, 0.2f, false).SetEase(Ease.OutBack).SetDelay(2f);
 			}
 		}
 		else

@@ -38,12 +38,12 @@ public class UILevelManager : MonoBehaviour
 		CollectionData collectionData = GameDataManager.SharedInstance.CollectionData[collectionId];
 		this.TxtCollectionName.text = collectionData.Title;
 		List<int> list = GameDataManager.SharedInstance.Stars(collectionId);
-		int num = (list != null) ? list.Count : 0;
+		int clearedCount = (list != null) ? list.Count : 0;
 		for (int i = 0; i < this.LevelItems.Count; i++)
 		{
 			// Count the levels that have star entries. Those levels plus the one after them are
 			// unlocked, so with no entries only level 0 is open.
-			bool unlocked = i < num + 1;
+			bool unlocked = i < clearedCount + 1;
 			int starNumber = GameDataManager.SharedInstance.Star(collectionId, i);
 			float percent = GameDataManager.SharedInstance.Percent(collectionId, i);
 			Sprite sprite = collectionData.Levels[i].GetComponent<Image>().sprite;
@@ -67,44 +67,43 @@ public class UILevelManager : MonoBehaviour
 	private void ScrollToPlayingLevel()
 	{
 		List<int> list = GameDataManager.SharedInstance.Stars(collectionId);
-		int num = (list == null) ? 0 : list.Count;
-		int num2 = (num > 0) ? (num - 1) : 0;
-		RectTransform component = this.LevelItems[num2].GetComponent<RectTransform>();
+		int clearedCount = (list == null) ? 0 : list.Count;
+		int playingIndex = (clearedCount > 0) ? (clearedCount - 1) : 0;
+		RectTransform cellTransform = this.LevelItems[playingIndex].GetComponent<RectTransform>();
 		// Turn the cell's distance from the content's top into a scroll offset, allowing a 30-unit
 		// margin and the cell's pivot.
-		float num3 = Mathf.Abs(component.anchoredPosition.y) - 30f;
-		float num4 = this.SRLevel.content.rect.height - this.SRLevel.GetComponent<RectTransform>().rect.height;
-		if (component.pivot.y == 0.5f)
+		float scrollOffset = Mathf.Abs(cellTransform.anchoredPosition.y) - 30f;
+		float maxScrollOffset = this.SRLevel.content.rect.height - this.SRLevel.GetComponent<RectTransform>().rect.height;
+		if (cellTransform.pivot.y == 0.5f)
 		{
-			num3 -= component.rect.height / 2f;
+			scrollOffset -= cellTransform.rect.height / 2f;
 		}
-		if (component.pivot.y == 0f)
+		if (cellTransform.pivot.y == 0f)
 		{
-			num3 -= component.rect.height;
+			scrollOffset -= cellTransform.rect.height;
 		}
 		// Clamp to the largest offset the content allows, so the list never scrolls past its end.
-		if (num3 > num4)
+		if (scrollOffset > maxScrollOffset)
 		{
-			num3 = num4;
+			scrollOffset = maxScrollOffset;
 		}
-		this.SRLevel.content.anchoredPosition = new Vector2(this.SRLevel.content.anchoredPosition.x, num3);
+		this.SRLevel.content.anchoredPosition = new Vector2(this.SRLevel.content.anchoredPosition.x, scrollOffset);
 	}
 
 	public void PlayLatestLevel(int collectionId)
 	{
 		Init(collectionId);
 		List<int> list = GameDataManager.SharedInstance.Stars(collectionId);
-		int num = (list != null) ? list.Count : 0;
+		int clearedCount = (list != null) ? list.Count : 0;
 		// When every level has a star entry, there is no level left to resume, so only the level
 		// list is shown.
-		if (num == GameDataManager.SharedInstance.CollectionData[collectionId].Levels.Count)
+		if (clearedCount == GameDataManager.SharedInstance.CollectionData[collectionId].Levels.Count)
 		{
 			UILevelManager.SharedInstance.Transitioner.MoveInFromRight(0.3f);
 		}
 		else
 		{
-			int id = (num == 0) ? num : num;
-			PlayLevel(id);
+			PlayLevel(clearedCount);
 		}
 	}
 
@@ -162,8 +161,7 @@ public class UILevelManager : MonoBehaviour
 	public LEVEL_TYPE GetLevelType(int collectionId, int levelId)
 	{
 		// Only the last level of a collection is a boss level.
-		bool flag = levelId == GameDataManager.SharedInstance.CollectionData[collectionId].Levels.Count - 1;
-		if (flag)
+		if (levelId == GameDataManager.SharedInstance.CollectionData[collectionId].Levels.Count - 1)
 		{
 			return LEVEL_TYPE.LEVEL_BOSS;
 		}

@@ -69,7 +69,7 @@ public class UISettingManager : MonoBehaviour
 
     private void Start()
     {
-        UIBottomBar.SharedInstance.OnChangeTap += (tabType) =>
+        UIBottomBar.SharedInstance.OnChangeTab += (tabType) =>
         {
             if (tabType == UIBottomBar.TabType.Setting)
             {

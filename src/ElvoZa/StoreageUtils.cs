@@ -36,8 +36,8 @@ namespace ElvoZa
 		public static void SetValueWithEncryption(object value, string key)
 		{
 			string serialized = SerializeObject(value);
-			string value2 = SimplerAES.SharedInstance.Encrypt(serialized);
-			PlayerPrefs.SetString(key, value2);
+			string encrypted = SimplerAES.SharedInstance.Encrypt(serialized);
+			PlayerPrefs.SetString(key, encrypted);
 		}
 
 		public static T GetValueWithEncryption<T>(string key)
@@ -49,8 +49,8 @@ namespace ElvoZa
 				return default(T);
 			}
 
-			string serializedValue2 = SimplerAES.SharedInstance.Decrypt(serializedValue);
-			T value = DeserializeObject<T>(serializedValue2);
+			string decrypted = SimplerAES.SharedInstance.Decrypt(serializedValue);
+			T value = DeserializeObject<T>(decrypted);
 			return value;
 		}
 
