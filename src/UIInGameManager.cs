@@ -136,8 +136,8 @@ public class UIInGameManager : MonoBehaviour
 				// back to that x. The slide only plays when the button was hidden.
 				RectTransform wheelTransform = this.BtnWheel.GetComponent<RectTransform>();
 				float x = wheelTransform.anchoredPosition.x;
-				ShortcutExtensions46.DOAnchorPosX(wheelTransform, 0f, 0f, false);
-				ShortcutExtensions46.DOAnchorPosX(wheelTransform, x, 0.2f, false).SetEase(Ease.OutBack).SetDelay(2f);
+				wheelTransform.DOAnchorPosX(0f, 0f, false);
+				wheelTransform.DOAnchorPosX(x, 0.2f, false).SetEase(Ease.OutBack).SetDelay(2f);
 			}
 		}
 		else

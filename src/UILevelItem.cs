@@ -51,12 +51,12 @@ public class UILevelItem : MonoBehaviour
 			this.ImgLevel.color = ((starNumber == 0) ? Color.black : Color.white);
 			if (starNumber == 0 || starNumber == this.Stars.Count)
 			{
-				this.ImgLevel.fillAmount = 1f;
+				this.ImgLevel.fillAmount = FULL_FILL_AMOUNT;
 			}
 			else
 			{
 				// For example, with 3 star slots and 1 star earned, the fill is 1 - 2 × 0.2 = 0.6.
-				this.ImgLevel.fillAmount = 1f - (this.Stars.Count - starNumber) * 0.2f;
+				this.ImgLevel.fillAmount = FULL_FILL_AMOUNT - (this.Stars.Count - starNumber) * DECREASE_FILL_AMOUNT_PER_A_STAR_MISSING;
 			}
 			for (int i = 0; i < this.Stars.Count; i++)
 			{
