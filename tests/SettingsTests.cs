@@ -42,7 +42,7 @@ public class SettingsTests : GameTest
 
     void OpenSettings() { Start(); Run(Close, "wait 1", "toggle UIBottomBar/Setting"); }
 
-    [Fact] // job 19, not premium; issue 4: Rate is remembered for this version only
+    [Fact] // job 19, not premium; Rate is remembered for this version only
     public void SettingsButtonsOpenTheirScreens()
     {
         OpenSettings();
@@ -59,7 +59,7 @@ public class SettingsTests : GameTest
         Assert.True(Rated); Application.version = "1.1"; Assert.False(Rated);
     }
 
-    [Fact] // job 19 premium background, issue 3 mute and language
+    [Fact] // job 19: premium background, mute and language
     public void BackgroundMuteAndLanguageAreKept()
     {
         OpenSettings();
@@ -80,7 +80,7 @@ public class SettingsTests : GameTest
         Assert.Equal("Formes de base", Row(0).TxtCollectionTitle.text);
     }
 
-    [Fact] // jobs 19 and 21, issues 4 and 7; blank text isn't sent
+    [Fact] // jobs 19 and 21; blank text isn't sent
     public void FeedbackArrivesAtTheServerAndFailsWithoutIt()
     {
         Serve(); OpenSettings();
@@ -107,7 +107,7 @@ public class SettingsTests : GameTest
         Assert.Equal((2, DateTime.Today.AddDays(1).AddHours(9)), (LocalNotificationBridge.Scheduled.Count, gift.Date));
     }
 
-    [Fact] // job 21, issue 7: registered at the first start the server answers, then never again
+    [Fact] // job 21: registered at the first start the server answers, then never again
     public void NewServerCollectionIsDownloadedListedCachedAndPlayable()
     {
         Start(); Serve(); Start(); Start();
